@@ -1,0 +1,32 @@
+using System;
+using Archimedes.Graphics;
+using Archimedes.Math;
+using TextureUnit = OpenTK.Graphics.OpenGL4.TextureUnit;
+
+namespace Archimedes.Textures
+{
+	public interface ITexture : IGraphicContextObject, IDisposable
+	{
+		TextureTarget TextureTarget
+		{
+			get;
+		}
+
+		/// <summary>
+		/// Resize changes this value.
+		/// </summary>
+		Size2 Size
+		{
+			get;
+		}
+
+		void Resize(Size2 newSize);
+
+		/// <summary>
+		/// Bind and Unbind take the same texture unit.
+		/// </summary>
+		void Bind(TextureUnit textureUnit);
+
+		void Unbind(TextureUnit textureUnit);
+	}
+}
