@@ -21,3 +21,9 @@ internal static class SyncCWrapper {
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe double sync_get_val(sync_track* p0, double p1);
 }
+
+/// <summary>
+/// Opaque native types, only ever handled through pointers.
+/// </summary>
+internal struct sync_device { }
+internal struct sync_track { }

@@ -8,9 +8,9 @@ namespace Archimedes.Materials
     /// </summary>
     public enum ShaderType
     {
-        Vertex,
-        Fragment,
-        Geometry
+        VertexShader,
+        FragmentShader,
+        GeometryShader
     }
 
     /// <summary>

@@ -118,11 +118,11 @@ namespace Archimedes.OpenTK
         {
             switch (shaderType)
             {
-                case Materials.ShaderType.Vertex:
+                case Materials.ShaderType.VertexShader:
                     return global::OpenTK.Graphics.OpenGL.ShaderType.VertexShader;
-                case Materials.ShaderType.Fragment:
+                case Materials.ShaderType.FragmentShader:
                     return global::OpenTK.Graphics.OpenGL.ShaderType.FragmentShader;
-                case Materials.ShaderType.Geometry:
+                case Materials.ShaderType.GeometryShader:
                     return global::OpenTK.Graphics.OpenGL.ShaderType.GeometryShader;
                 default:
                     throw new InvalidEnumArgumentException();

@@ -1,5 +1,4 @@
 using System;
-using Archimedes.Graphics;
 using Archimedes.Math;
 using Archimedes.Textures;
 using OpenTK.Graphics.OpenGL4;

@@ -1,5 +1,4 @@
 using System;
-using Archimedes.Graphics;
 using Archimedes.Math;
 
 namespace Archimedes.Rendering

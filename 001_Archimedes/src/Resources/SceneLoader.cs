@@ -13,6 +13,7 @@ using OpenTK;
 using Scene = Archimedes.Scenes.Scene;
 using Camera = Archimedes.Scenes.Camera;
 using Material = Archimedes.Materials.Material;
+using Node = Assimp.Node;
 
 namespace Archimedes.Resources
 {
@@ -277,11 +278,11 @@ namespace Archimedes.Resources
                 var mesh = new Mesh.Mesh(extMesh.Name, extMesh.MaterialIndex);
                 mesh.SetIndices(extMesh.GetIndices());
                 mesh.SetVertexData(AttributeLocation.VertexPosition, ConvertVector3DsToFloats(extMesh.Vertices));
-                // Texture coordinate channel i goes to VertexTexCoord1 + i, so the enum values for
+                // Texture coordinate channel i goes to TexCoord0 + i, so the enum values for
                 // these attributes must be consecutive. All three components are copied, including
                 // W for 2D coordinates.
                 for (var i = 0; i < extMesh.TextureCoordinateChannelCount; i++)
-                    mesh.SetVertexData((AttributeLocation)((int)AttributeLocation.VertexTexCoord1 + i),
+                    mesh.SetVertexData((AttributeLocation)((int)AttributeLocation.TexCoord0 + i),
                         ConvertVector3DsToFloats(extMesh.TextureCoordinateChannels[i]));
 
                 if (extMesh.HasNormals)

@@ -62,7 +62,7 @@ namespace Archimedes.Scenes
 
         #region overriden methods
 
-        public override void AddChild(Archimedes.INode child)
+        public override void AddChild(Archimedes.Scenes.INode child)
         {
             AddToOptimizedList(child);
             base.AddChild(child);
@@ -83,7 +83,7 @@ namespace Archimedes.Scenes
             // that's ok we don't want them into our optimized list
         }
 
-        public override void RemoveChild(Archimedes.INode child)
+        public override void RemoveChild(Archimedes.Scenes.INode child)
         {
             var light = child as BaseLight;
 

@@ -1,5 +1,4 @@
 using System;
-using Archimedes.Graphics;
 using Archimedes.Math;
 using TextureUnit = OpenTK.Graphics.OpenGL4.TextureUnit;
 

@@ -57,6 +57,16 @@ namespace DotRocket {
         private unsafe sync_device* device;
         private Dictionary<string, Track> tracks;
 
+        /// <summary>
+        /// Opens the track files named "<paramref name="basePath"/>_&lt;track&gt;.track".
+        /// </summary>
+        public unsafe PlayerDevice(string basePath) {
+            sbyte* tmp = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(basePath);
+            device = SyncCWrapper.sync_create_device(tmp);
+            Marshal.FreeHGlobal((System.IntPtr)(void*)tmp);
+            tracks = new Dictionary<string, Track>();
+        }
+
         private unsafe void destroy() {
             SyncCWrapper.sync_destroy_device(device);
         }
@@ -103,5 +113,6 @@ namespace DotRocket {
 
 internal partial class PlayerTrack : DotRocket.Track {
     private unsafe sync_track* track;
+    public unsafe PlayerTrack(sync_track* track) { this.track = track; }
     public override unsafe double GetValue(double time) { return SyncCWrapper.sync_get_val(track, time); }
 };

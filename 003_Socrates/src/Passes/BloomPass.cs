@@ -186,7 +186,7 @@ void main()
                 // Starts at 1x1 and is resized to the client size on each Render.
                 ColorTexture = Texture.Create(new TextureArguments
                 {
-                    InternalFormat = TextureFormat.Rgba32F,
+                    InternalFormat = TextureFormat.RgbaFloat,
                     Size = new Size2(1, 1),
                     GenerateMipmaps = false,
                     DataType = IntristicType.Float
@@ -283,7 +283,7 @@ void main()
             {
                 Size = size,
                 GenerateMipmaps = false,
-                InternalFormat = TextureFormat.Rgba32F,
+                InternalFormat = TextureFormat.RgbaFloat,
                 DataType = IntristicType.Float
             });
             framebuffer.AttachTexture(texture, FramebufferAttachment.ColorAttachment0);
@@ -306,7 +306,7 @@ void main()
             {
                 Size = tex.Size,
                 GenerateMipmaps = false,
-                InternalFormat = TextureFormat.Rgba32F,
+                InternalFormat = TextureFormat.RgbaFloat,
                 DataType = IntristicType.Float
             });
             framebuffer.AttachTexture(texture, FramebufferAttachment.ColorAttachment0);
@@ -325,7 +325,7 @@ void main()
             {
                 Size = tex.Size,
                 GenerateMipmaps = false,
-                InternalFormat = TextureFormat.Rgba32F,
+                InternalFormat = TextureFormat.RgbaFloat,
                 DataType = IntristicType.Float
             });
             framebuffer.AttachTexture(texture, FramebufferAttachment.ColorAttachment0);

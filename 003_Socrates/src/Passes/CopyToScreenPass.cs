@@ -1,5 +1,6 @@
 using Archimedes.Materials;
 using Archimedes.Primitives;
+using Archimedes.Rendering;
 using Archimedes.Scenes;
 using Archimedes.Textures;
 

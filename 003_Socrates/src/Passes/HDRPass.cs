@@ -73,7 +73,7 @@ void main()
             {
                 Size = new Size2(1, 1),
                 GenerateMipmaps = false,
-                InternalFormat = TextureFormat.Rgba32F,
+                InternalFormat = TextureFormat.RgbaFloat,
                 DataType = IntristicType.Float
             });
             _fbo = Framebuffer.Create();
