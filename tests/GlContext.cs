@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using Archimedes;
+using Archimedes.OpenTK;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Underworld.Tests
+{
+    /// <summary>
+    /// One window and GL context for the whole run, on a thread of its own: the window runs its
+    /// frame loop there and every GL step of a test is handed to it and waited for.
+    /// </summary>
+    public static class Gl
+    {
+        private static readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
+        private static readonly Lazy<WindowOpenTK> _window = new Lazy<WindowOpenTK>(Start);
+
+        public const int Width = 256;
+        public const int Height = 256;
+
+        public static WindowOpenTK Window
+        {
+            get { return _window.Value; }
+        }
+
+        private static WindowOpenTK Start()
+        {
+            WindowOpenTK window = null;
+            Exception error = null;
+            var ready = new ManualResetEventSlim();
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    window = new WindowOpenTK(Width, Height, "Tests", false);
+                    window.Render += (s, e) =>
+                    {
+                        Action action;
+                        while (_work.TryTake(out action, 1))
+                            action();
+                    };
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                ready.Set();
+                if (window != null)
+                    window.Run();
+            }) { IsBackground = true, Name = "GL" };
+            thread.Start();
+            ready.Wait();
+            if (error != null)
+                throw new InvalidOperationException("No GL window", error);
+            return window;
+        }
+
+        /// <summary>
+        /// Runs the function on the GL thread and returns its result; its exception is rethrown here.
+        /// </summary>
+        public static T Run<T>(Func<T> function)
+        {
+            var window = Window;
+            T result = default(T);
+            Exception error = null;
+            var done = new ManualResetEventSlim();
+            _work.Add(() =>
+            {
+                try
+                {
+                    result = function();
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                done.Set();
+            });
+            if (!done.Wait(TimeSpan.FromSeconds(120)))
+                throw new TimeoutException("GL thread did not answer");
+            if (error != null)
+                throw new AggregateException(error);
+            return result;
+        }
+
+        public static void Run(Action action)
+        {
+            Run(() =>
+            {
+                action();
+                return 0;
+            });
+        }
+    }
+}
