@@ -9,7 +9,6 @@ using OpenTK.Graphics.OpenGL;
 using Archimedes.Materials;
 using Archimedes.Primitives;
 using Archimedes.Rendering;
-using Archimedes.Text;
 using Archimedes.Textures;
 using Archimedes.Scenes;
 using Archimedes.Math;
@@ -64,6 +63,7 @@ namespace Underworld
 
             // Queue the demo parts
             _demoPartsManager.PushPart(0d, new Parts.ArrayDupTestPart(() => _camera));
+            _demoPartsManager.PushPart(64d, new Parts.WaterStartupPart(_camera));
         }
 
         public void Resize(int width, int height)

@@ -12,6 +12,8 @@ using OpenTK.Graphics.OpenGL;
 using Color = System.Drawing.Color;
 using Archimedes.Rendering;
 using System.Runtime.InteropServices;
+using ShaderType = Archimedes.Materials.ShaderType;
+using TextureUnit = Archimedes.Textures.TextureUnit;
 
 namespace Underworld
 {
@@ -195,7 +197,7 @@ void main()
 
         private void BeforeRender()
         {
-            _sphereNormal.Bind(TextureUnit.Unit0);
+            _sphereNormal.Bind(TextureUnit.Texture0);
             _renderProgram.SetShaderVar1("sphereNormal", 0);
         }
 

@@ -70,7 +70,7 @@ uniform ivec2 size;
 uniform vec3 cameraPos;
 uniform DirectionalLight directionalLight;
 
-in vec4 outVertPos;
+in vec3 outVertPos;
 in vec2 outDepthPos;
 in vec2 outTexCoord;
 

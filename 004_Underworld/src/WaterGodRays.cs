@@ -88,7 +88,7 @@ void main()
             // Multiplies the existing frame by the ray colour through the DstColor source factor,
             // adding the ray alpha on top. Blending is disabled again after the quad so later
             // passes draw normally.
-            Blending.EnableBlending(0, BlendEquation.Add, BlendEquation.Add,
+            Blending.EnableBlending(0, BlendEquation.FuncAdd, BlendEquation.FuncAdd,
                 BlendingFactors.DstColor, BlendingFactors.DstAlpha, BlendingFactors.One, BlendingFactors.Zero);
             new Quad().Draw();
             _program.Disuse();

@@ -67,6 +67,9 @@ namespace Archimedes.OpenTK
                 case ClampMode.Repeat:
                     clampMode = 0x2901;
                     break;
+                case ClampMode.MirrorRepeat:
+                    clampMode = 0x8370;
+                    break;
 
             }
 

@@ -84,7 +84,7 @@ namespace Archimedes.OpenTK
             {
                 KeyUp(this, new KeyEventArgs
                 {
-                    Key = (char) ((int) e.Key - 18)
+                    Key = e.Key == global::OpenTK.Input.Key.Space ? ' ' : (char) ((int) e.Key - 18)
                 });
             }
         }
@@ -95,7 +95,7 @@ namespace Archimedes.OpenTK
             {
                 KeyDown(this, new KeyEventArgs
                 {
-                    Key = (char) ((int) e.Key - 18)
+                    Key = e.Key == global::OpenTK.Input.Key.Space ? ' ' : (char) ((int) e.Key - 18)
                 });
             }
         }

@@ -23,7 +23,7 @@ namespace Archimedes.Scenes
             ClientSize = args.ClientSize;
         }
 
-        public DrawArgs(CommonShaderVars commonShaderVars, Color4 clearColor, Size2 clientSize,bool isShadowPass)
+        public DrawArgs(CommonShaderVars commonShaderVars, Color4 clearColor, Size2 clientSize,bool isShadowPass = false)
         {
             CommonShaderVars = commonShaderVars;
             ClearColor = clearColor;

@@ -13,6 +13,11 @@ namespace Archimedes.Textures
 		/// <summary>
 		///     Cycles back through the texture.
 		/// </summary>
-		Repeat
+		Repeat,
+
+		/// <summary>
+		///     Cycles through the texture, mirrored on every other repeat.
+		/// </summary>
+		MirrorRepeat
 	}
 }

@@ -6,6 +6,7 @@ using OpenTK;
 using OpenTK.Graphics;
 using OpenTK.Graphics.OpenGL;
 using Archimedes.Scenes;
+using ShaderType = Archimedes.Materials.ShaderType;
 
 namespace Underworld.SPH
 {
