@@ -28,6 +28,8 @@ namespace Underworld.Tests
 
         private static WindowOpenTK Start()
         {
+            // The demo loads Underworld.wav and Assets/ by relative path from its output folder.
+            Environment.CurrentDirectory = System.IO.Path.GetDirectoryName(typeof(Gl).Assembly.Location);
             WindowOpenTK window = null;
             Exception error = null;
             var ready = new ManualResetEventSlim();
@@ -84,6 +86,16 @@ namespace Underworld.Tests
             if (error != null)
                 throw new AggregateException(error);
             return result;
+        }
+
+        /// <summary>
+        /// RGBA bytes of the bound read buffer, rows from the bottom up.
+        /// </summary>
+        public static byte[] ReadPixels(int x, int y, int width, int height)
+        {
+            var pixels = new byte[width * height * 4];
+            OpenTK.Graphics.OpenGL.GL.ReadPixels(x, y, width, height, OpenTK.Graphics.OpenGL.PixelFormat.Rgba, OpenTK.Graphics.OpenGL.PixelType.UnsignedByte, pixels);
+            return pixels;
         }
 
         public static void Run(Action action)

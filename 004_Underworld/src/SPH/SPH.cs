@@ -153,8 +153,7 @@ void main()
             foreach (var p in neighbors)
             {
                 var r2 = (p.Position - particle.Position).LengthSquared;
-                // The exponent is r2 / sig2 with a positive sign.
-                weights.Add(alpha * (float)Math.Exp(r2 / sig2));
+                weights.Add(alpha * (float)Math.Exp(-r2 / sig2));
             }
             return weights;
         }

@@ -3,7 +3,7 @@ using System.IO;
 using DotRocket;
 using Xunit;
 
-namespace Underworld.Tests.DotRocket
+namespace Underworld.Tests.Sync
 {
     public class PlayerDeviceTest
     {

@@ -8,7 +8,7 @@ using Archimedes.Scenes;
 using OpenTK;
 using Xunit;
 
-namespace Underworld.Tests.Archimedes
+namespace Underworld.Tests.Engine
 {
     public class SceneLoaderTest
     {

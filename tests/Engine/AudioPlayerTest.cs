@@ -6,7 +6,7 @@ using System.Threading;
 using Archimedes.Audio;
 using Xunit;
 
-namespace Underworld.Tests.Archimedes
+namespace Underworld.Tests.Engine
 {
     public class AudioPlayerTest
     {

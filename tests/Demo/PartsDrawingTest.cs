@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Linq;
+using Archimedes.Materials;
+using Archimedes.Math;
+using Archimedes.Rendering;
+using Archimedes.Scenes;
+using Archimedes.Textures;
+using OpenTK;
+using OpenTK.Graphics;
+using OpenTK.Graphics.OpenGL;
+using Socrates;
+using Underworld.Parts;
+using Underworld.Tests.Sync;
+using Xunit;
+
+namespace Underworld.Tests.Demo
+{
+    public class PartsDrawingTest
+    {
+        public static ITexture SolidTexture(byte r, byte g, byte b, byte a = 255, int size = 4)
+        {
+            var data = Enumerable.Range(0, size * size).SelectMany(i => new[] { r, g, b, a }).ToArray();
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(data, System.Runtime.InteropServices.GCHandleType.Pinned);
+            try
+            {
+                return Texture.Create(new TextureArguments { Size = new Size2(size, size), Format = TextureFormat.Rgba, Data = handle.AddrOfPinnedObject(), GenerateMipmaps = false });
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
+        private static byte[] Centre()
+        {
+            return Gl.ReadPixels(Gl.Width / 2, Gl.Height / 2, 1, 1);
+        }
+
+        [Fact]
+        public void SkyboxDrawsTheFaceTheCameraLooksAt()
+        {
+            var pixels = Gl.Run(() =>
+            {
+                // Back, Up, Left, Down, Front, Right.
+                var sides = new[] { SolidTexture(255, 0, 0), SolidTexture(0, 255, 0), SolidTexture(0, 0, 255), SolidTexture(255, 255, 0), SolidTexture(0, 255, 255), SolidTexture(255, 0, 255) };
+                var camera = new Camera("Eye");
+                camera.Transform.Position = new Vector3(3, 4, 5);
+                var scene = new Scene("Sky") { Camera = camera };
+                scene.AddChild(new Skybox(100, sides));
+                var renderer = new Renderer(scene);
+                var vars = new CommonShaderVars();
+                GL.Viewport(0, 0, Gl.Width, Gl.Height);
+                GL.Enable(EnableCap.CullFace);
+
+                var result = new byte[3][];
+                var rotations = new[] { Quaternion.Identity, Quaternion.FromAxisAngle(Vector3.UnitY, MathHelper.Pi), Quaternion.FromAxisAngle(Vector3.UnitX, MathHelper.PiOver2) };
+                for (int i = 0; i < rotations.Length; i++)
+                {
+                    camera.Transform.Rotation = rotations[i];
+                    var vpMat = camera.ViewProjMatrix;
+                    var pos = camera.Transform.Position;
+                    vars.SetShaderVarMatrix4("vpMat", ref vpMat);
+                    vars.SetShaderVar3("cameraPos", ref pos);
+                    renderer.OnDraw(new DrawArgs(vars, Color4.Black, new Size2(Gl.Width, Gl.Height)));
+                    result[i] = Centre();
+                }
+                return result;
+            });
+
+            // Looking down -Z sees Front, down +Z Back, and up Up.
+            Assert.Equal(new byte[] { 0, 255, 255, 255 }, pixels[0]);
+            Assert.Equal(new byte[] { 255, 0, 0, 255 }, pixels[1]);
+            Assert.Equal(new byte[] { 0, 255, 0, 255 }, pixels[2]);
+        }
+
+        [Fact]
+        public void ArrayDupTestPartDrawsLitSpheres()
+        {
+            var pixels = Gl.Run(() =>
+            {
+                var camera = new Camera("MainCam");
+                var part = new ArrayDupTestPart(() => camera);
+                part.Init();
+                GL.Enable(EnableCap.DepthTest);
+                part.Run(Gl.Window, 0.016, 1.0);
+                return Gl.ReadPixels(0, 0, Gl.Width, Gl.Height);
+            });
+
+            int orange = 0;
+            for (int i = 0; i < pixels.Length; i += 4)
+                if (pixels[i] > 60 && pixels[i] > pixels[i + 2] * 2)
+                    orange++;
+            Assert.True(orange > 200, "orange pixels: " + orange);
+        }
+
+        [Fact]
+        public void WaterStartupPartShowsTheFogColourOnlyBelowTheWater()
+        {
+            var pixels = Gl.Run(() =>
+            {
+                // A pure red fog from the uwFogC tracks.
+                var basePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                PlayerDeviceTest.WriteTrack(basePath, "uwFogC.x", (0, 1f, 0));
+                RocketManager.Initialize("test", basePath, new Archimedes.Audio.AudioPlayer(), 4);
+
+                var camera = new Camera("MainCam");
+                var part = new WaterStartupPart(camera);
+                part.Init();
+                GL.Enable(EnableCap.DepthTest);
+                GL.Enable(EnableCap.CullFace);
+                // The part draws over the window without clearing its depth, as after the part before it.
+                GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
+
+                camera.Transform.Position = new Vector3(0, 5, 0);
+                camera.Transform.Rotation = Quaternion.FromAxisAngle(Vector3.UnitX, -0.3f);
+                part.Run(Gl.Window, 0.016, 1.0);
+                var above = Gl.ReadPixels(0, 0, Gl.Width, Gl.Height);
+
+                camera.Transform.Position = new Vector3(0, -5, 0);
+                camera.Transform.Rotation = Quaternion.Identity;
+                part.Run(Gl.Window, 0.016, 1.0);
+                return new[] { above, Gl.ReadPixels(0, 0, Gl.Width, Gl.Height) };
+            });
+
+            Func<byte[], int> reddish = p => Enumerable.Range(0, p.Length / 4).Count(i => p[i * 4] > p[i * 4 + 1] + 40 && p[i * 4] > p[i * 4 + 2] + 40);
+            Assert.True(reddish(pixels[0]) == 0, "red above water: " + reddish(pixels[0]));
+            Assert.True(reddish(pixels[1]) > pixels[1].Length / 16, "red below water: " + reddish(pixels[1]));
+            // Above water the surface (bottom row) differs from the sky (top row).
+            Assert.NotEqual(pixels[0].Skip(Gl.Width * 4).Take(4), pixels[0].Skip((Gl.Height - 2) * Gl.Width * 4).Take(4));
+        }
+    }
+}
