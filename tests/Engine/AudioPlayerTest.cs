@@ -13,7 +13,7 @@ namespace Underworld.Tests.Engine
         /// <summary>
         /// Writes a mono 16-bit PCM WAV of a sine tone.
         /// </summary>
-        public static string WriteWav(double seconds, double frequency, int sampleRate = 44100)
+        internal static string WriteWav(double seconds, double frequency, int sampleRate = 44100)
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wav");
             int samples = (int)(seconds * sampleRate);

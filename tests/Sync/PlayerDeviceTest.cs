@@ -10,7 +10,7 @@ namespace Underworld.Tests.Sync
         /// <summary>
         /// Writes "base_name.track": key count, then row, value and interpolation of each key.
         /// </summary>
-        public static void WriteTrack(string basePath, string name, params (int row, float value, byte type)[] keys)
+        internal static void WriteTrack(string basePath, string name, params (int row, float value, byte type)[] keys)
         {
             using (var writer = new BinaryWriter(File.Create(basePath + "_" + name + ".track")))
             {
