@@ -7,7 +7,7 @@ namespace Archimedes.Primitives
 {
     /// <summary>
     /// UV sphere built from rings of latitude (slices) and points around each ring (cuts); Draw
-    /// does nothing here.
+    /// renders its mesh.
     /// </summary>
     public class Sphere : Mesh.Mesh, IPrimitive
     {
@@ -74,6 +74,7 @@ namespace Archimedes.Primitives
 
         public void Draw()
         {
+            Render();
         }
     }
 }
