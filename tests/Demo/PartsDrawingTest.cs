@@ -82,6 +82,7 @@ namespace Underworld.Tests.Demo
                 var camera = new Camera("MainCam");
                 var part = new ArrayDupTestPart(() => camera);
                 part.Init();
+                GL.Viewport(0, 0, Gl.Width, Gl.Height);
                 GL.Enable(EnableCap.DepthTest);
                 part.Run(Gl.Window, 0.016, 1.0);
                 return Gl.ReadPixels(0, 0, Gl.Width, Gl.Height);
@@ -107,6 +108,7 @@ namespace Underworld.Tests.Demo
                 var camera = new Camera("MainCam");
                 var part = new WaterStartupPart(camera);
                 part.Init();
+                GL.Viewport(0, 0, Gl.Width, Gl.Height);
                 GL.Enable(EnableCap.DepthTest);
                 GL.Enable(EnableCap.CullFace);
                 // The part draws over the window without clearing its depth, as after the part before it.
