@@ -98,6 +98,15 @@ namespace Underworld.Tests
             return pixels;
         }
 
+        /// <summary>
+        /// Runs xdotool on the X display, to focus windows and send keys and mouse moves.
+        /// </summary>
+        public static void Xdotool(string arguments)
+        {
+            using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", arguments) { UseShellExecute = false }))
+                process.WaitForExit();
+        }
+
         public static void Run(Action action)
         {
             Run(() =>

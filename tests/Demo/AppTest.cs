@@ -11,7 +11,7 @@ namespace Underworld.Tests.Demo
 {
     public class AppTest
     {
-        private static int Orange(byte[] pixels)
+        internal static int Orange(byte[] pixels)
         {
             int count = 0;
             for (int i = 0; i < pixels.Length; i += 4)

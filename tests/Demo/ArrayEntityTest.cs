@@ -1,17 +1,13 @@
 using Archimedes.Mesh;
 using Archimedes.Scenes;
 using OpenTK;
+using Underworld.Tests.Engine;
 using Xunit;
 
 namespace Underworld.Tests.Demo
 {
     public class ArrayEntityTest
     {
-        private static Vector3 Origin(Matrix4 matrix)
-        {
-            return Vector3.TransformPosition(Vector3.Zero, matrix);
-        }
-
         [Fact]
         public void EachLinkAppliesTheBaseTransformOnceMore()
         {
@@ -23,12 +19,12 @@ namespace Underworld.Tests.Demo
             var first = chain.FindEntityByName("Chain_0");
             var third = chain.FindEntityByName("Chain_2");
             Assert.IsType<ArrayEntity>(first);
-            Assert.Equal(new Vector3(0, 5, 0), Origin(first.GetAbsoluteTransform()));
-            Assert.Equal(new Vector3(4, 5, 0), Origin(third.GetAbsoluteTransform()));
+            Assert.Equal(new Vector3(0, 5, 0), SceneTest.Origin(first.GetAbsoluteTransform()));
+            Assert.Equal(new Vector3(4, 5, 0), SceneTest.Origin(third.GetAbsoluteTransform()));
 
             // Links follow the base entity at once.
             step.Transform.Position = new Vector3(0, 0, 1);
-            Assert.Equal(new Vector3(0, 5, 2), Origin(third.GetAbsoluteTransform()));
+            Assert.Equal(new Vector3(0, 5, 2), SceneTest.Origin(third.GetAbsoluteTransform()));
         }
 
         [Fact]
@@ -43,8 +39,8 @@ namespace Underworld.Tests.Demo
 
             var last = outer.FindEntityByName("Outer_2");
             Assert.IsType<ArrayRepeaterEntity>(last);
-            Assert.Equal(new Vector3(0, 6, 0), Origin(last.GetAbsoluteTransform()));
-            Assert.Equal(new Vector3(0, 0, 0), Origin(outer.FindEntityByName("Outer_0").GetAbsoluteTransform()));
+            Assert.Equal(new Vector3(0, 6, 0), SceneTest.Origin(last.GetAbsoluteTransform()));
+            Assert.Equal(new Vector3(0, 0, 0), SceneTest.Origin(outer.FindEntityByName("Outer_0").GetAbsoluteTransform()));
         }
     }
 }

@@ -8,6 +8,7 @@ using Archimedes.Textures;
 using OpenTK;
 using OpenTK.Graphics;
 using OpenTK.Graphics.OpenGL;
+using Underworld.Tests.Engine;
 using Xunit;
 
 namespace Underworld.Tests.Demo
@@ -78,9 +79,7 @@ namespace Underworld.Tests.Demo
                     var texel = i % 4 < 2 ? new byte[] { 77, 128, 179, 255 } : new byte[] { 100, 150, 200, 0 };
                     texel.CopyTo(data, i * 4);
                 }
-                var handle = System.Runtime.InteropServices.GCHandle.Alloc(data, System.Runtime.InteropServices.GCHandleType.Pinned);
-                var normals = Texture.Create(new TextureArguments { Size = new Size2(4, 4), Format = TextureFormat.Rgba, Data = handle.AddrOfPinnedObject(), GenerateMipmaps = false });
-                handle.Free();
+                var normals = GpuObjectsTest.CreateTexture(new TextureArguments { Size = new Size2(4, 4), Format = TextureFormat.Rgba, GenerateMipmaps = false }, data);
 
                 var pass = new MetaballHackPass(normals);
                 pass.Render(new Scene("Empty"), new DrawArgs(new CommonShaderVars(), Color4.Black, new Size2(4, 4)));

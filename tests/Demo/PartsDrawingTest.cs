@@ -11,6 +11,7 @@ using OpenTK.Graphics;
 using OpenTK.Graphics.OpenGL;
 using Socrates;
 using Underworld.Parts;
+using Underworld.Tests.Engine;
 using Underworld.Tests.Sync;
 using Xunit;
 
@@ -21,15 +22,7 @@ namespace Underworld.Tests.Demo
         public static ITexture SolidTexture(byte r, byte g, byte b, byte a = 255, int size = 4)
         {
             var data = Enumerable.Range(0, size * size).SelectMany(i => new[] { r, g, b, a }).ToArray();
-            var handle = System.Runtime.InteropServices.GCHandle.Alloc(data, System.Runtime.InteropServices.GCHandleType.Pinned);
-            try
-            {
-                return Texture.Create(new TextureArguments { Size = new Size2(size, size), Format = TextureFormat.Rgba, Data = handle.AddrOfPinnedObject(), GenerateMipmaps = false });
-            }
-            finally
-            {
-                handle.Free();
-            }
+            return GpuObjectsTest.CreateTexture(new TextureArguments { Size = new Size2(size, size), Format = TextureFormat.Rgba, GenerateMipmaps = false }, data);
         }
 
         private static byte[] Centre()
@@ -88,10 +81,7 @@ namespace Underworld.Tests.Demo
                 return Gl.ReadPixels(0, 0, Gl.Width, Gl.Height);
             });
 
-            int orange = 0;
-            for (int i = 0; i < pixels.Length; i += 4)
-                if (pixels[i] > 60 && pixels[i] > pixels[i + 2] * 2)
-                    orange++;
+            var orange = AppTest.Orange(pixels);
             Assert.True(orange > 200, "orange pixels: " + orange);
         }
 

@@ -30,12 +30,6 @@ namespace Underworld.Tests.Demo
             return Process.Start(new ProcessStartInfo("mono", "Underworld.exe 320 240") { WorkingDirectory = folder, UseShellExecute = false });
         }
 
-        private static void Xdotool(string arguments)
-        {
-            using (var process = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false }))
-                process.WaitForExit();
-        }
-
         [Fact]
         public void WidthAndHeightOpenAWindowThatPlaysUntilTheMusicEnds()
         {
@@ -55,8 +49,8 @@ namespace Underworld.Tests.Demo
             {
                 Thread.Sleep(5000);
                 Assert.False(process.HasExited);
-                Xdotool("search --sync --name ^Underworld$ windowfocus --sync");
-                Xdotool("key space");
+                Gl.Xdotool("search --sync --name ^Underworld$ windowfocus --sync");
+                Gl.Xdotool("key space");
                 Assert.True(process.WaitForExit(10000), "Space did not quit");
                 Assert.Equal(0, process.ExitCode);
             }

@@ -18,7 +18,7 @@ namespace Underworld.Tests.Engine
 {
     public class SceneTest
     {
-        private static Vector3 Origin(Matrix4 matrix)
+        internal static Vector3 Origin(Matrix4 matrix)
         {
             return Vector3.TransformPosition(Vector3.Zero, matrix);
         }

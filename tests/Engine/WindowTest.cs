@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading;
 using Archimedes;
 using Xunit;
@@ -12,12 +11,6 @@ namespace Underworld.Tests.Engine
     /// </summary>
     public class WindowTest
     {
-        private static void Xdotool(string arguments)
-        {
-            using (var process = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false }))
-                process.WaitForExit();
-        }
-
         private static T WaitFor<T>(Action<EventHandler<T>> add, Action<EventHandler<T>> remove, Func<T, bool> match, Action cause)
         {
             T found = default(T);
@@ -55,16 +48,16 @@ namespace Underworld.Tests.Engine
             Assert.Equal(Gl.Height, resize.Height);
             Gl.Run(() => window.Width = Gl.Width);
 
-            Xdotool("search --sync --name ^Tests$ windowfocus --sync");
-            var down = WaitFor<KeyEventArgs>(h => window.KeyDown += h, h => window.KeyDown -= h, e => true, () => Xdotool("keydown w"));
-            var up = WaitFor<KeyEventArgs>(h => window.KeyUp += h, h => window.KeyUp -= h, e => true, () => Xdotool("keyup w"));
+            Gl.Xdotool("search --sync --name ^Tests$ windowfocus --sync");
+            var down = WaitFor<KeyEventArgs>(h => window.KeyDown += h, h => window.KeyDown -= h, e => true, () => Gl.Xdotool("keydown w"));
+            var up = WaitFor<KeyEventArgs>(h => window.KeyUp += h, h => window.KeyUp -= h, e => true, () => Gl.Xdotool("keyup w"));
             Assert.Equal('W', down.Key);
             Assert.Equal('W', up.Key);
 
             var x = Gl.Run(() => window.X);
             var y = Gl.Run(() => window.Y);
-            Xdotool("mousemove " + (x + 10) + " " + (y + 10));
-            var move = WaitFor<MouseMoveArgs>(h => window.MouseMove += h, h => window.MouseMove -= h, e => e.X == 40, () => Xdotool("mousemove " + (x + 40) + " " + (y + 30)));
+            Gl.Xdotool("mousemove " + (x + 10) + " " + (y + 10));
+            var move = WaitFor<MouseMoveArgs>(h => window.MouseMove += h, h => window.MouseMove -= h, e => e.X == 40, () => Gl.Xdotool("mousemove " + (x + 40) + " " + (y + 30)));
             Assert.Equal(30, move.Y);
             Assert.Equal(30, move.DeltaX);
             Assert.Equal(20, move.DeltaY);
