@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Threading;
 using Archimedes;
 using Archimedes.OpenTK;
+using OpenTK.Graphics.OpenGL;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -86,6 +87,23 @@ namespace Underworld.Tests
             if (error != null)
                 throw new AggregateException(error);
             return result;
+        }
+
+        /// <summary>
+        /// Sets the GL state a test reads, whatever the test before left: the window bound at its
+        /// full size, no depth test, culling or blending, depth writes on, cleared to opaque black.
+        /// </summary>
+        public static void ResetState()
+        {
+            GL.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
+            GL.Viewport(0, 0, Width, Height);
+            GL.Disable(EnableCap.DepthTest);
+            GL.Disable(EnableCap.CullFace);
+            GL.CullFace(CullFaceMode.Back);
+            GL.Disable(EnableCap.Blend);
+            GL.DepthMask(true);
+            GL.ClearColor(0, 0, 0, 1);
+            GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
         }
 
         /// <summary>

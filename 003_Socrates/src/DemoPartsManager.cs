@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Archimedes;
+using OpenTK.Graphics.OpenGL;
 
 namespace Socrates
 {
@@ -20,11 +21,13 @@ namespace Socrates
         }
 
         /// <summary>
-        /// Makes current the part with the latest start row not after row, ending the one it
-        /// replaces, and runs it; before the first start row nothing runs.
+        /// Clears the window's colour and depth, makes current the part with the latest start row
+        /// not after row, ending the one it replaces, and runs it; before the first start row
+        /// nothing runs.
         /// </summary>
         public void Run(IWindow window, double row, double time, double dt)
         {
+            GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
             var next = _parts.Where(p => p.Key <= row).OrderBy(p => p.Key).Select(p => p.Value).LastOrDefault();
             if (next != _current)
             {

@@ -11,7 +11,8 @@ namespace Socrates
 {
     /// <summary>
     /// A textured cube of the given edge length centred on the camera, one texture a face in the
-    /// order Back, Up, Left, Down, Front, Right. It writes no depth, so it stays behind everything.
+    /// order Back, Up, Left, Down, Front, Right, the top of each picture up. It writes no depth, so
+    /// it stays behind everything.
     /// </summary>
     public class Skybox : Entity
     {
@@ -29,7 +30,7 @@ void main()
 {
     vec4 pos = mMat * vec4(position, 1);
     gl_Position = vpMat * vec4(pos.xyz + cameraPos, 1);
-    outTexCoord = texCoord.xy;
+    outTexCoord = vec2(texCoord.x, 1 - texCoord.y);
 }
 ";
 

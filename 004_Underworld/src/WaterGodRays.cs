@@ -90,10 +90,7 @@ void main()
             // passes draw normally.
             Blending.EnableBlending(0, BlendEquation.FuncAdd, BlendEquation.FuncAdd,
                 BlendingFactors.DstColor, BlendingFactors.DstAlpha, BlendingFactors.One, BlendingFactors.Zero);
-            // The full-screen quad writes no depth, or the next frame's passes would fail the depth test.
-            GL.DepthMask(false);
             new Quad().Draw();
-            GL.DepthMask(true);
             _program.Disuse();
 
             Blending.DisableBlending(0);

@@ -35,8 +35,8 @@ namespace Underworld.Tests.Demo
             {
                 var first = Gl.Run(() =>
                 {
+                    Gl.ResetState();
                     app.Init(Gl.Window);
-                    GL.Viewport(0, 0, Gl.Width, Gl.Height);
                     app.Render(Gl.Window, new RenderEventArgs { FrameTime = 0.25 });
                     app.Render(Gl.Window, new RenderEventArgs { FrameTime = 0.25 });
                     return Shown();

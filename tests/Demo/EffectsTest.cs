@@ -30,14 +30,11 @@ namespace Underworld.Tests.Demo
                 // A step of 50 units a second times dt stays under the 1 unit at which a particle lands.
                 vars.SetShaderVar1("dt", 0.019f);
                 var args = new DrawArgs(vars, Color4.Black, new Size2(Gl.Width, Gl.Height));
-                GL.Viewport(0, 0, Gl.Width, Gl.Height);
-                GL.Disable(EnableCap.DepthTest);
-                GL.Disable(EnableCap.CullFace);
+                Gl.ResetState();
 
                 var result = new byte[2][];
                 for (int frame = 0; frame < 1000; frame++)
                 {
-                    GL.ClearColor(Color4.Black);
                     GL.Clear(ClearBufferMask.ColorBufferBit);
                     particles.OnDraw(args);
                     if (frame == 0)
@@ -72,6 +69,7 @@ namespace Underworld.Tests.Demo
         {
             var pixels = Gl.Run(() =>
             {
+                Gl.ResetState();
                 // Left half: a normal facing the light with alpha 1; right half: grey with alpha 0.
                 var data = new byte[4 * 4 * 4];
                 for (int i = 0; i < 16; i++)

@@ -35,18 +35,21 @@ namespace Underworld.Tests.Demo
         {
             var pixels = Gl.Run(() =>
             {
-                // Back, Up, Left, Down, Front, Right.
-                var sides = new[] { SolidTexture(255, 0, 0), SolidTexture(0, 255, 0), SolidTexture(0, 0, 255), SolidTexture(255, 255, 0), SolidTexture(0, 255, 255), SolidTexture(255, 0, 255) };
+                // Back, Up, Left, Down, Front, Right; the first half of the rows of Front, the top
+                // of its picture, are white.
+                var front = Enumerable.Range(0, 256).SelectMany(i => i < 128 ? new byte[] { 255, 255, 255, 255 } : new byte[] { 0, 255, 255, 255 }).ToArray();
+                var frontTexture = GpuObjectsTest.CreateTexture(new TextureArguments { Size = new Size2(16, 16), Format = TextureFormat.Rgba, GenerateMipmaps = false }, front);
+                var sides = new[] { SolidTexture(255, 0, 0), SolidTexture(0, 255, 0), SolidTexture(0, 0, 255), SolidTexture(255, 255, 0), frontTexture, SolidTexture(255, 0, 255) };
                 var camera = new Camera("Eye");
                 camera.Transform.Position = new Vector3(3, 4, 5);
                 var scene = new Scene("Sky") { Camera = camera };
                 scene.AddChild(new Skybox(100, sides));
                 var renderer = new Renderer(scene);
                 var vars = new CommonShaderVars();
-                GL.Viewport(0, 0, Gl.Width, Gl.Height);
+                Gl.ResetState();
                 GL.Enable(EnableCap.CullFace);
 
-                var result = new byte[3][];
+                var result = new byte[4][];
                 var rotations = new[] { Quaternion.Identity, Quaternion.FromAxisAngle(Vector3.UnitY, MathHelper.Pi), Quaternion.FromAxisAngle(Vector3.UnitX, MathHelper.PiOver2) };
                 for (int i = 0; i < rotations.Length; i++)
                 {
@@ -56,13 +59,16 @@ namespace Underworld.Tests.Demo
                     vars.SetShaderVarMatrix4("vpMat", ref vpMat);
                     vars.SetShaderVar3("cameraPos", ref pos);
                     renderer.OnDraw(new DrawArgs(vars, Color4.Black, new Size2(Gl.Width, Gl.Height)));
-                    result[i] = Centre();
+                    result[i] = i == 0 ? Gl.ReadPixels(Gl.Width / 2, Gl.Height * 3 / 4, 1, 1) : Centre();
+                    if (i == 0)
+                        result[3] = Gl.ReadPixels(Gl.Width / 2, Gl.Height / 4, 1, 1);
                 }
                 return result;
             });
 
-            // Looking down -Z sees Front, down +Z Back, and up Up.
-            Assert.Equal(new byte[] { 0, 255, 255, 255 }, pixels[0]);
+            // Looking down -Z sees Front with the top of its picture up, down +Z Back, and up Up.
+            Assert.Equal(new byte[] { 255, 255, 255, 255 }, pixels[0]);
+            Assert.Equal(new byte[] { 0, 255, 255, 255 }, pixels[3]);
             Assert.Equal(new byte[] { 255, 0, 0, 255 }, pixels[1]);
             Assert.Equal(new byte[] { 0, 255, 0, 255 }, pixels[2]);
         }
@@ -75,7 +81,7 @@ namespace Underworld.Tests.Demo
                 var camera = new Camera("MainCam");
                 var part = new ArrayDupTestPart(() => camera);
                 part.Init();
-                GL.Viewport(0, 0, Gl.Width, Gl.Height);
+                Gl.ResetState();
                 GL.Enable(EnableCap.DepthTest);
                 part.Run(Gl.Window, 0.016, 1.0);
                 return Gl.ReadPixels(0, 0, Gl.Width, Gl.Height);
@@ -86,7 +92,7 @@ namespace Underworld.Tests.Demo
         }
 
         [Fact]
-        public void WaterStartupPartShowsTheFogColourOnlyBelowTheWater()
+        public void WaterStartupPartKeepsItsSurfaceAndShowsTheFogColourOnlyBelowTheWater()
         {
             var pixels = Gl.Run(() =>
             {
@@ -96,30 +102,35 @@ namespace Underworld.Tests.Demo
                 RocketManager.Initialize("test", basePath, new Archimedes.Audio.AudioPlayer(), 4);
 
                 var camera = new Camera("MainCam");
-                var part = new WaterStartupPart(camera);
-                part.Init();
-                GL.Viewport(0, 0, Gl.Width, Gl.Height);
+                var manager = new DemoPartsManager();
+                manager.PushPart(64d, new WaterStartupPart(camera));
+                Gl.ResetState();
                 GL.Enable(EnableCap.DepthTest);
                 GL.Enable(EnableCap.CullFace);
-                // The part draws over the window without clearing its depth, as after the part before it.
-                GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
 
-                camera.Transform.Position = new Vector3(0, 5, 0);
-                camera.Transform.Rotation = Quaternion.FromAxisAngle(Vector3.UnitX, -0.3f);
-                part.Run(Gl.Window, 0.016, 1.0);
-                var above = Gl.ReadPixels(0, 0, Gl.Width, Gl.Height);
-
-                camera.Transform.Position = new Vector3(0, -5, 0);
-                camera.Transform.Rotation = Quaternion.Identity;
-                part.Run(Gl.Window, 0.016, 1.0);
-                return new[] { above, Gl.ReadPixels(0, 0, Gl.Width, Gl.Height) };
+                // Above the water looking down, then below it looking up; the third frame of each is kept.
+                var result = new byte[2][];
+                var heights = new[] { 5f, -5f };
+                for (int i = 0; i < heights.Length; i++)
+                {
+                    camera.Transform.Position = new Vector3(0, heights[i], 0);
+                    camera.Transform.Rotation = Quaternion.FromAxisAngle(Vector3.UnitX, -0.06f * heights[i]);
+                    for (int frame = 0; frame < 3; frame++)
+                        manager.Run(Gl.Window, 64, 15, 0.016);
+                    result[i] = Gl.ReadPixels(0, 0, Gl.Width, Gl.Height);
+                }
+                return result;
             });
 
             Func<byte[], int> reddish = p => Enumerable.Range(0, p.Length / 4).Count(i => p[i * 4] > p[i * 4 + 1] + 40 && p[i * 4] > p[i * 4 + 2] + 40);
+            Func<byte[], int, byte[]> row = (p, y) => p.Skip(y * Gl.Width * 4).Take(4).ToArray();
             Assert.True(reddish(pixels[0]) == 0, "red above water: " + reddish(pixels[0]));
-            Assert.True(reddish(pixels[1]) > pixels[1].Length / 16, "red below water: " + reddish(pixels[1]));
-            // Above water the surface (bottom row) differs from the sky (top row).
-            Assert.NotEqual(pixels[0].Skip(Gl.Width * 4).Take(4), pixels[0].Skip((Gl.Height - 2) * Gl.Width * 4).Take(4));
+            Assert.True(reddish(pixels[1]) > Gl.Width * Gl.Height / 16, "red below water: " + reddish(pixels[1]));
+            // Above water the surface (bottom rows) differs from the sky (top rows); below it the
+            // surface (top rows) is not fog.
+            Assert.NotEqual(row(pixels[0], 1), row(pixels[0], Gl.Height - 2));
+            Assert.Equal(1, reddish(row(pixels[1], 1)));
+            Assert.Equal(0, reddish(row(pixels[1], Gl.Height - 2)));
         }
     }
 }

@@ -53,8 +53,7 @@ namespace Underworld.Tests.Demo
                 var vpMat = Matrix4.CreateOrthographicOffCenter(0, 100, 0, 100, -200, 200);
                 vars.SetShaderVarMatrix4("vpMat", ref vpMat);
                 var args = new DrawArgs(vars, Color4.Black, new Size2(Gl.Width, Gl.Height));
-                GL.Viewport(0, 0, Gl.Width, Gl.Height);
-                GL.Disable(EnableCap.DepthTest);
+                Gl.ResetState();
 
                 GL.Clear(ClearBufferMask.ColorBufferBit);
                 system.OnUpdate(0.5);

@@ -146,9 +146,7 @@ void main()
                 program.SetShaderVar1("uvScale", 3f);
                 program.SetShaderVar1("uvOffset", -1f);
                 program.SetShaderVar1("tex", 0);
-                GL.Viewport(0, 0, Gl.Width, Gl.Height);
-                GL.Disable(EnableCap.DepthTest);
-                GL.Disable(EnableCap.Blend);
+                Gl.ResetState();
                 return new[] { ClampMode.ClampToEdge, ClampMode.Repeat, ClampMode.MirrorRepeat }.Select(mode =>
                 {
                     var texture = CreateTexture(new TextureArguments { Size = new Size2(2, 1), ClampMode = mode, GenerateMipmaps = false }, new byte[] { 255, 0, 0, 255, 0, 255, 0, 255 });
@@ -203,7 +201,7 @@ void main()
                 vars.SetShaderVar1("gain", 0.5f);
 
                 var fragment = "#version 330\nuniform vec4 color;\nuniform float gain;\nout vec4 c;\nvoid main() { c = color * gain; }";
-                GL.Viewport(0, 0, Gl.Width, Gl.Height);
+                Gl.ResetState();
                 return Enumerable.Range(0, 2).Select(i =>
                 {
                     var program = Program(null, fragment);
@@ -223,7 +221,7 @@ void main()
         {
             Gl.Run(() =>
             {
-                GL.Viewport(0, 0, Gl.Width, Gl.Height);
+                Gl.ResetState();
                 var texture = Texture.Create(new TextureArguments { Size = new Size2(8, 4), GenerateMipmaps = false });
                 var depth = Renderbuffer.Create(new RenderbufferArgs { Size = new Size2(8, 4) });
                 var framebuffer = FramebufferPool.Lock();
@@ -254,7 +252,6 @@ void main()
                 var again = FramebufferPool.Lock();
                 Assert.Same(framebuffer, again);
                 Assert.NotSame(again, FramebufferPool.Lock());
-                GL.ClearColor(0, 0, 0, 1);
             });
         }
 
@@ -276,16 +273,13 @@ void main()
                 var positions = new float[] { -1, -1, 0, 1, -1, 0, -1, 1, 0, 5, 5, 0 };
                 Func<IVertexBatch, bool> draw = b =>
                 {
-                    GL.ClearColor(0, 0, 0, 1);
                     GL.Clear(ClearBufferMask.ColorBufferBit);
                     program.Use();
                     b.Render();
                     program.Disuse();
                     return Gl.ReadPixels(20, 20, 1, 1)[0] == 255 && Gl.ReadPixels(Gl.Width - 20, Gl.Height - 20, 1, 1)[0] == 0;
                 };
-                GL.Viewport(0, 0, Gl.Width, Gl.Height);
-                GL.Disable(EnableCap.CullFace);
-                GL.Disable(EnableCap.DepthTest);
+                Gl.ResetState();
                 var results = new[]
                 {
                     Indexed(positions, IntristicType.UByte, new byte[] { 0, 1, 2 }),
@@ -321,8 +315,7 @@ void main()
             var pixel = Gl.Run(() =>
             {
                 var program = Program(null, "#version 330\nuniform vec4 color;\nout vec4 c;\nvoid main() { c = color; }");
-                GL.Viewport(0, 0, Gl.Width, Gl.Height);
-                GL.Disable(EnableCap.DepthTest);
+                Gl.ResetState();
                 GL.ClearColor(0.25f, 0.25f, 0.25f, 1);
                 GL.Clear(ClearBufferMask.ColorBufferBit);
                 var color = new Vector4(0.5f, 0, 0, 1);
@@ -335,8 +328,6 @@ void main()
                 Assert.False(GL.IsEnabled(EnableCap.Blend));
                 Assert.Throws<InvalidOperationException>(() => Blending.EnableBlending(0, BlendEquation.FuncAdd, BlendEquation.FuncAdd, BlendingFactors.Zero, BlendingFactors.One, BlendingFactors.One, BlendingFactors.Zero));
                 Assert.Throws<InvalidOperationException>(() => Blending.EnableBlending(0, BlendEquation.FuncAdd, BlendEquation.FuncAdd, BlendingFactors.One, BlendingFactors.SrcAlpha, BlendingFactors.One, BlendingFactors.Zero));
-                GL.Disable(EnableCap.Blend);
-                GL.ClearColor(0, 0, 0, 1);
                 return Gl.ReadPixels(5, 5, 1, 1);
             });
 

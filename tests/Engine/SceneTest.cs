@@ -180,9 +180,8 @@ void main()
                 var vpMat = Matrix4.Identity;
                 vars.SetShaderVarMatrix4("vpMat", ref vpMat);
                 var args = new DrawArgs(vars, new Color4(1f, 0f, 0f, 1f), new Size2(Gl.Width, Gl.Height));
-                GL.Viewport(0, 0, Gl.Width, Gl.Height);
+                Gl.ResetState();
                 GL.Enable(EnableCap.DepthTest);
-                GL.Disable(EnableCap.CullFace);
 
                 new Renderer(scene).OnDraw(args);
                 var screen = new[] { Gl.ReadPixels(Gl.Width / 2, Gl.Height / 2, 1, 1), Gl.ReadPixels(2, 2, 1, 1) };

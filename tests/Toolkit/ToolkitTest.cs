@@ -43,9 +43,8 @@ namespace Underworld.Tests.Toolkit
 
         private static DrawArgs Args(int size = Size)
         {
+            Gl.ResetState();
             GL.Viewport(0, 0, size, size);
-            GL.Disable(EnableCap.DepthTest);
-            GL.Disable(EnableCap.Blend);
             return new DrawArgs(new CommonShaderVars(), Color4.Black, new Size2(size, size));
         }
 
@@ -60,7 +59,6 @@ namespace Underworld.Tests.Toolkit
                 toTexture.Render(new Scene("S"), Args());
                 var blurred = Red(toTexture.ColorTexture);
 
-                GL.ClearColor(Color4.Black);
                 new BloomPass(original, point, 1.5f, false).Render(new Scene("S"), Args());
                 var screen = Gl.ReadPixels(0, 0, Size, Size);
 

@@ -102,7 +102,6 @@ void main()
                 AmbientColor = new Vector3(0.2f),
                 DiffuseColor = new Vector3(0.8f)
             });
-            scene.AddChild(chain);
             scene.AddChild(repeats);
             _renderer = new Renderer(scene);
         }
