@@ -42,13 +42,17 @@ namespace Underworld.Tests.Demo
             manager.PushPart(64, new RecordingPart("B", calls));
             manager.PushPart(8, new RecordingPart("A", calls));
 
-            manager.Run(null, 4, 1, 0.5);
+            // Run clears the window, so it runs on the GL thread.
+            Gl.Run(() => manager.Run(null, 4, 1, 0.5));
             Assert.Empty(calls);
 
-            manager.Run(null, 8, 2, 0.5);
-            manager.Run(null, 63.9, 3, 0.5);
-            manager.Run(null, 64, 4, 0.25);
-            manager.Run(null, 100, 5, 0.25);
+            Gl.Run(() =>
+            {
+                manager.Run(null, 8, 2, 0.5);
+                manager.Run(null, 63.9, 3, 0.5);
+                manager.Run(null, 64, 4, 0.25);
+                manager.Run(null, 100, 5, 0.25);
+            });
 
             Assert.Equal(new[] { "A.Init", "A.Run 0.5 2", "A.Run 0.5 3", "A.End", "B.Init", "B.Run 0.25 4", "B.Run 0.25 5" }, calls);
         }
