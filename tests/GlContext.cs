@@ -91,10 +91,14 @@ namespace Underworld.Tests
 
         /// <summary>
         /// Sets the GL state a test reads, whatever the test before left: the window bound at its
-        /// full size, no depth test, culling or blending, depth writes on, cleared to opaque black.
+        /// full size, no depth test, culling or blending, depth writes on, cleared to opaque black,
+        /// and no GL error pending.
         /// </summary>
         public static void ResetState()
         {
+            while (GL.GetError() != ErrorCode.NoError)
+            {
+            }
             GL.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
             GL.Viewport(0, 0, Width, Height);
             GL.Disable(EnableCap.DepthTest);

@@ -15,9 +15,10 @@ namespace Archimedes
         {
             get
             {
-                // Keeps a trailing backslash so a file name can be appended directly; a path with
-                // no directory gives just the backslash.
-                return Path.GetDirectoryName(FullName) + "\\";
+                // Keeps a trailing directory separator so a file name can be appended directly; a
+                // path with no directory, or none at all, gives an empty string.
+                var directory = FullName.Length > 0 ? Path.GetDirectoryName(FullName) : "";
+                return directory.Length > 0 ? directory + Path.DirectorySeparatorChar : directory;
             }
         }
 

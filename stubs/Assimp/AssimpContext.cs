@@ -154,7 +154,8 @@ namespace Assimp
             int vertexCount = Marshal.ReadInt32(p, 4);
             var mesh = new Mesh()
             {
-                PrimitiveType = (PrimitiveType)Marshal.ReadInt32(p, 0),
+                // The primitive kinds only: libassimp 5 adds 0x10 to mark triangulated polygons.
+                PrimitiveType = (PrimitiveType)(Marshal.ReadInt32(p, 0) & 0xF),
                 MaterialIndex = Marshal.ReadInt32(p, 232),
                 Name = ReadString(p, 236)
             };

@@ -86,6 +86,7 @@ void main()
         {
             Gl.Run(() =>
             {
+                Gl.ResetState();
                 var rgba = new byte[] { 10, 20, 30, 40, 50, 60, 70, 80, 90, 100, 110, 120, 130, 140, 150, 160 };
                 var texture = CreateTexture(new TextureArguments { Size = new Size2(2, 2), GenerateMipmaps = false }, rgba);
                 Assert.Equal(rgba, Read<byte>(texture, PixelFormat.Rgba, PixelType.UnsignedByte, 16));
@@ -119,8 +120,11 @@ void main()
                 Assert.Equal(1, width);
 
                 var multisample = Texture.Create(new TextureArguments { Size = new Size2(4, 4), Samples = 4 });
+                multisample.Resize(new Size2(8, 8));
                 multisample.Bind(TextureUnit.Texture2);
                 Assert.Equal(multisample.Name, GL.GetInteger(GetPName.TextureBinding2DMultisample));
+                GL.GetTexLevelParameter(OpenTK.Graphics.OpenGL.TextureTarget.Texture2DMultisample, 0, GetTextureParameter.TextureWidth, out width);
+                Assert.Equal(8, width);
                 multisample.Unbind(TextureUnit.Texture2);
                 Assert.Equal(0, GL.GetInteger(GetPName.TextureBinding2DMultisample));
                 Assert.Equal(ErrorCode.NoError, GL.GetError());
@@ -199,8 +203,9 @@ void main()
                 vars.SetShaderVar4("color", ref first);
                 vars.SetShaderVar4("color", ref last);
                 vars.SetShaderVar1("gain", 0.5f);
+                vars.SetShaderVar2("steps", 1u, 2u);
 
-                var fragment = "#version 330\nuniform vec4 color;\nuniform float gain;\nout vec4 c;\nvoid main() { c = color * gain; }";
+                var fragment = "#version 330\nuniform vec4 color;\nuniform float gain;\nuniform uvec2 steps;\nout vec4 c;\nvoid main() { c = color * gain * float(steps.y - steps.x); }";
                 Gl.ResetState();
                 return Enumerable.Range(0, 2).Select(i =>
                 {

@@ -88,7 +88,8 @@ namespace Underworld.Tests.Engine
             Assert.Equal("hello" + Environment.NewLine, System.Text.Encoding.UTF8.GetString(log.ToArray()));
 
             var path = new FilePath(Path.Combine("models", "ship.dae"));
-            Assert.Equal("models\\", path.RelativePathDirectory);
+            Assert.Equal("models" + Path.DirectorySeparatorChar, path.RelativePathDirectory);
+            Assert.Equal("", new FilePath("").RelativePathDirectory);
             Assert.Equal("ship", path.NameWithoutExtension);
 
             Assert.Equal(IntristicType.Float, IntristicTypeHelper.FindIntristicType(typeof(float)));

@@ -25,11 +25,14 @@ namespace Underworld.Tests.Engine
             Assert.NotNull(renderer);
             Assert.Equal(1f, renderer.Material.MaterialInfo.ColorDiffuse.R);
             Assert.Equal(0f, renderer.Material.MaterialInfo.ColorDiffuse.G);
+            // The ambient slot's checker.png is found beside the model.
+            Assert.NotNull(renderer.Material.Textures.Single().Texture);
 
             Assert.Single(scene.Lights.OfType<SpotLight>());
             var point = scene.Lights.OfType<PointLight>().Single(l => !(l is SpotLight));
             Assert.Equal(new Vector3(1, 2, 3), point.Transform.Position);
             Assert.Equal(0.5f, point.Attenuation.Linear);
+            Assert.Equal(new Vector3(1, 0, 0), point.DiffuseColor);
             Assert.Single(scene.Lights.OfType<DirectionalLight>());
 
             Assert.Equal("Eye", scene.Camera.Name);
@@ -41,6 +44,24 @@ namespace Underworld.Tests.Engine
             Assert.Equal("Triangle", animator.Name);
             scene.Animate(1.0 * animator.TicksPerSecond);
             Assert.Equal(2, triangle.Transform.Position.X, 3);
+        }
+
+        [Fact]
+        public void LoadsAStreamByItsFormatHintWithSlotPathsFromTheSlotAloneAndPolygonsAsTriangles()
+        {
+            var path = Path.Combine(Path.GetDirectoryName(typeof(SceneLoaderTest).Assembly.Location), "Data", "model.dae");
+            var obj = new MemoryStream(System.Text.Encoding.ASCII.GetBytes("v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nf 1 2 3 4\n"));
+
+            var scenes = Gl.Run(() =>
+            {
+                using (var dae = File.OpenRead(path))
+                    return new[] { SceneLoader.Load(dae, "streamed", "dae", null), SceneLoader.Load(obj, "quad", "obj", null) };
+            });
+
+            // checker.png is not in the working folder, so the slot loads no texture.
+            Assert.Equal("streamed", scenes[0].Name);
+            Assert.Empty(scenes[0].FindEntityByName("Triangle").GetComponent<MeshRenderer>().Material.Textures);
+            Assert.Single(scenes[1].FindEntityThatContainsName("").Select(e => e.GetComponent<MeshRenderer>()).Where(r => r != null));
         }
     }
 }

@@ -47,6 +47,13 @@ namespace Underworld.Tests.Engine
             var version = root.Transform.Version;
             root.Transform.Position = new Vector3(0, 0, 3);
             Assert.Equal(version, root.Transform.Version);
+
+            // A change above shows below, whoever reads first.
+            root.Transform.Position = new Vector3(2, 0, 0);
+            Assert.Equal(2, Origin(child.GetAbsoluteTransform()).X, 4);
+            position = Origin(grandchild.GetAbsoluteTransform());
+            Assert.Equal(2, position.X, 4);
+            Assert.Equal(0, position.Z, 4);
             Assert.Same(grandchild, root.FindEntityByName("Grandchild"));
             Assert.Equal(new[] { child, grandchild }, root.FindEntityThatContainsName("hild").ToArray());
         }

@@ -125,22 +125,22 @@ namespace Archimedes.OpenTK
 
         public void SetShaderVar1(string name, uint a)
         {
-            GL.ProgramUniform1(_programName, GetUniformLocation(name), a);
+            GL.ProgramUniform1((uint)_programName, GetUniformLocation(name), a);
         }
 
         public void SetShaderVar2(string name, uint a, uint b)
         {
-            GL.ProgramUniform2(_programName, GetUniformLocation(name), a, b);
+            GL.ProgramUniform2((uint)_programName, GetUniformLocation(name), a, b);
         }
 
         public void SetShaderVar3(string name, uint a, uint b, uint c)
         {
-            GL.ProgramUniform3(_programName, GetUniformLocation(name), a, b, c);
+            GL.ProgramUniform3((uint)_programName, GetUniformLocation(name), a, b, c);
         }
 
         public void SetShaderVar4(string name, uint a, uint b, uint c, uint d)
         {
-            GL.ProgramUniform4(_programName, GetUniformLocation(name), a, b, c, d);
+            GL.ProgramUniform4((uint)_programName, GetUniformLocation(name), a, b, c, d);
         }
 
         public unsafe void SetShaderVarMatrix3(string name, ref Matrix3 mat)

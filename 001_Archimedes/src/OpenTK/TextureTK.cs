@@ -123,10 +123,18 @@ namespace Archimedes.OpenTK
             GL.BindTexture(texTarget, Name);
 
             // Always reallocates level 0 and re-uploads the original Data pointer; a null Data
-            // leaves the new storage undefined.
-            GL.TexImage2D(texTarget, 0, _texArguments.InternalFormat.ConvertToInternal(),
-                newSize.Width, newSize.Height, 0, _texArguments.Format.Convert(),
-                _texArguments.DataType.Convert(), _texArguments.Data);
+            // leaves the new storage undefined. Multisample storage takes no data, as in Create.
+            if (_texArguments.Samples == 1)
+            {
+                GL.TexImage2D(texTarget, 0, _texArguments.InternalFormat.ConvertToInternal(),
+                    newSize.Width, newSize.Height, 0, _texArguments.Format.Convert(),
+                    _texArguments.DataType.Convert(), _texArguments.Data);
+            }
+            else
+            {
+                GL.TexImage2DMultisample((TextureTargetMultisample)texTarget, _texArguments.Samples,
+                    _texArguments.InternalFormat.ConvertToInternal(), newSize.Width, newSize.Height, false);
+            }
 
             _texArguments.Size = newSize;
             GL.BindTexture(TextureTarget.Convert(_texArguments.Samples), 0);

@@ -7,16 +7,15 @@ namespace Archimedes.Resources
     public static class AssimpToTkExtensions
     {
         /// <summary>
-        /// Divides each channel by 255, so inputs already in 0 to 1 come out about 255 times too
-        /// small, for example 1.0 becomes about 0.0039.
+        /// Channels are copied as they are, with no scaling, as the importer gives them in 0 to 1.
         /// </summary>
         public static Vector3 ConvertToTk(this Color3D vector)
         {
-            Vector3 convert = new Vector3(vector.R/255f, vector.G/255f, vector.B/255f);
+            Vector3 convert = new Vector3(vector.R, vector.G, vector.B);
             return convert;
         }
         /// <summary>
-        /// Channels are copied as they are, with no scaling, unlike the Color3D overload.
+        /// Channels are copied as they are, with no scaling, like the Color3D overload.
         /// </summary>
         public static Color4 ConvertToTk(this Color4D vector)
         {

@@ -15,6 +15,7 @@ namespace Archimedes.Scenes
         private readonly Transform _transform = new Transform();
         private int _parentTransformVersion = -1;
         private int _lastTransformVersion = -1;
+        private int _cachedMatrixVersion;
         private readonly Dictionary<Type, IComponent> _components = new Dictionary<Type, IComponent>();
 
         public Transform Transform
@@ -133,7 +134,7 @@ namespace Archimedes.Scenes
         public virtual bool IsAbsoluteTransformDirty(int version)
         {
             var parent = Parent as Entity;
-            return _transform.IsDirty(version) || (parent != null && parent.IsAbsoluteTransformDirty(_parentTransformVersion));
+            return _transform.IsDirty(version) || (parent != null && (parent.IsAbsoluteTransformDirty(parent._lastTransformVersion) || parent._cachedMatrixVersion != _parentTransformVersion));
         }
 
         private void UpdateCachedMatrix()
@@ -143,8 +144,10 @@ namespace Archimedes.Scenes
             // then the parent's world transform.
             _cachedMatrix = parent != null ? _transform.Matrix * parent.GetAbsoluteTransform() : _transform.Matrix;
             _lastTransformVersion = _transform.Version;
-            // With no parent, 0 is stored as the parent version.
-            _parentTransformVersion = parent != null ? parent.Transform.Version : 0;
+            _cachedMatrixVersion++;
+            // The parent's rebuild count is stored, so a change anywhere above shows; with no
+            // parent, 0 is stored.
+            _parentTransformVersion = parent != null ? parent._cachedMatrixVersion : 0;
         }
     }
 }
