@@ -12,12 +12,12 @@ namespace Underworld.Tests.Engine
 {
     public class SceneLoaderTest
     {
+        private static readonly string ModelPath = Path.Combine(Path.GetDirectoryName(typeof(SceneLoaderTest).Assembly.Location), "Data", "model.dae");
+
         [Fact]
         public void LoadsMeshesMaterialsLightsCameraAndAnimators()
         {
-            var path = Path.Combine(Path.GetDirectoryName(typeof(SceneLoaderTest).Assembly.Location), "Data", "model.dae");
-
-            var scene = Gl.Run(() => SceneLoader.Load(new FilePath(path), null));
+            var scene = Gl.Run(() => SceneLoader.Load(new FilePath(ModelPath), null));
 
             Assert.Equal("model", scene.Name);
             var triangle = scene.FindEntityByName("Triangle");
@@ -49,12 +49,11 @@ namespace Underworld.Tests.Engine
         [Fact]
         public void LoadsAStreamByItsFormatHintWithSlotPathsFromTheSlotAloneAndPolygonsAsTriangles()
         {
-            var path = Path.Combine(Path.GetDirectoryName(typeof(SceneLoaderTest).Assembly.Location), "Data", "model.dae");
             var obj = new MemoryStream(System.Text.Encoding.ASCII.GetBytes("v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nf 1 2 3 4\n"));
 
             var scenes = Gl.Run(() =>
             {
-                using (var dae = File.OpenRead(path))
+                using (var dae = File.OpenRead(ModelPath))
                     return new[] { SceneLoader.Load(dae, "streamed", "dae", null), SceneLoader.Load(obj, "quad", "obj", null) };
             });
 
