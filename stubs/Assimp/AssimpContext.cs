@@ -199,8 +199,8 @@ namespace Assimp
 
             float value;
             uint max = 1;
-            if (aiGetMaterialFloatArray(p, "$mat.shinpercent", 0, 0, out value, ref max) == 0)
-                material.ShininessStrength = value;
+            if (aiGetMaterialFloatArray(p, "$mat.shininess", 0, 0, out value, ref max) == 0)
+                material.Shininess = value;
 
             var path = new byte[StringSize];
             for (int type = 1; type < TextureTypeCount; type++)

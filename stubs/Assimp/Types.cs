@@ -193,7 +193,7 @@ namespace Assimp
         public Color4D ColorAmbient { get; internal set; }
         public Color4D ColorDiffuse { get; internal set; }
         public Color4D ColorSpecular { get; internal set; }
-        public float ShininessStrength { get; internal set; }
+        public float Shininess { get; internal set; }
 
         internal void AddTexture(TextureSlot slot)
         {

@@ -118,6 +118,11 @@ void main()
                 int width;
                 GL.GetTexLevelParameter(OpenTK.Graphics.OpenGL.TextureTarget.Texture2D, 2, GetTextureParameter.TextureWidth, out width);
                 Assert.Equal(1, width);
+                var grown = Texture.Create(new TextureArguments { Size = new Size2(4, 4) });
+                grown.Resize(new Size2(8, 8));
+                grown.Bind(TextureUnit.Texture0);
+                GL.GetTexLevelParameter(OpenTK.Graphics.OpenGL.TextureTarget.Texture2D, 1, GetTextureParameter.TextureWidth, out width);
+                Assert.Equal(4, width);
 
                 var multisample = Texture.Create(new TextureArguments { Size = new Size2(4, 4), Samples = 4 });
                 multisample.Resize(new Size2(8, 8));

@@ -25,6 +25,9 @@ namespace Underworld.Tests.Engine
             Assert.NotNull(renderer);
             Assert.Equal(1f, renderer.Material.MaterialInfo.ColorDiffuse.R);
             Assert.Equal(0f, renderer.Material.MaterialInfo.ColorDiffuse.G);
+            Assert.Equal(10f, renderer.Material.MaterialInfo.SpecularPower);
+            // A node whose name is part of the camera's is no camera node.
+            Assert.NotNull(scene.FindEntityByName("E").GetComponent<MeshRenderer>());
             // The ambient slot's checker.png is found beside the model.
             Assert.NotNull(renderer.Material.Textures.Single().Texture);
 
@@ -49,18 +52,22 @@ namespace Underworld.Tests.Engine
         [Fact]
         public void LoadsAStreamByItsFormatHintWithSlotPathsFromTheSlotAloneAndPolygonsAsTriangles()
         {
-            var obj = new MemoryStream(System.Text.Encoding.ASCII.GetBytes("v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nf 1 2 3 4\n"));
+            // The point comes apart as a mesh before the triangles, and is skipped.
+            var obj = new MemoryStream(System.Text.Encoding.ASCII.GetBytes("v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\np 1\nf 1 2 3 4\n"));
+            // OFF puts its mesh on the root node.
+            var off = new MemoryStream(System.Text.Encoding.ASCII.GetBytes("OFF\n3 1 0\n0 0 0\n1 0 0\n0 1 0\n3 0 1 2\n"));
 
             var scenes = Gl.Run(() =>
             {
                 using (var dae = File.OpenRead(ModelPath))
-                    return new[] { SceneLoader.Load(dae, "streamed", "dae", null), SceneLoader.Load(obj, "quad", "obj", null) };
+                    return new[] { SceneLoader.Load(dae, "streamed", "dae", null), SceneLoader.Load(obj, "quad", "obj", null), SceneLoader.Load(off, "facet", "off", null) };
             });
 
             // checker.png is not in the working folder, so the slot loads no texture.
             Assert.Equal("streamed", scenes[0].Name);
             Assert.Empty(scenes[0].FindEntityByName("Triangle").GetComponent<MeshRenderer>().Material.Textures);
             Assert.Single(scenes[1].FindEntityThatContainsName("").Select(e => e.GetComponent<MeshRenderer>()).Where(r => r != null));
+            Assert.NotNull(scenes[2].GetComponent<MeshRenderer>());
         }
     }
 }

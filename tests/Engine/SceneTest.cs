@@ -58,6 +58,16 @@ namespace Underworld.Tests.Engine
             Assert.Equal(new[] { child, grandchild }, root.FindEntityThatContainsName("hild").ToArray());
         }
 
+        private class Counter : Component
+        {
+            public int Updates;
+
+            public override void OnUpdate(double dt)
+            {
+                Updates++;
+            }
+        }
+
         [Fact]
         public void ComponentsAreFoundByTypeAndByInterface()
         {
@@ -69,6 +79,12 @@ namespace Underworld.Tests.Engine
             Assert.Null(entity.GetComponent<Material>());
             Assert.Same(entity, renderer.Owner);
             Assert.Throws<ArgumentException>(() => entity.AddComponent(new MeshRenderer("R2", null, null)));
+
+            // A derived component's own hooks run.
+            var counter = new Counter();
+            entity.AddComponent(counter);
+            entity.OnUpdate(0.1);
+            Assert.Equal(1, counter.Updates);
         }
 
         [Fact]
@@ -110,8 +126,13 @@ namespace Underworld.Tests.Engine
             point.Transform.Position = new Vector3(1, 2, 3);
             point.Attenuation.Linear = 0.5f;
             manager.AddLight(point);
-            var spot = new SpotLight();
+            var spot = new SpotLight { CreateShadow = true };
             spot.SetCutoff(0);
+            // A spot light moves and turns with its parent.
+            var holder = new Entity("Holder");
+            holder.Transform.Position = new Vector3(0, 4, 0);
+            holder.Transform.Rotation = Quaternion.FromAxisAngle(Vector3.UnitZ, MathHelper.PiOver2);
+            holder.AddChild(spot);
             manager.AddLight(spot);
             Assert.Throws<InvalidOperationException>(() => manager.AddLight(new DirectionalLight()));
 
@@ -124,6 +145,11 @@ namespace Underworld.Tests.Engine
             Assert.Equal(0.5f, vars["pointLights[0].Atten.Linear"]);
             Assert.Equal(1, vars["numSpotLights"]);
             Assert.Equal(1f, vars["spotLights[0].Cutoff"]);
+            Assert.Equal(1, vars["spotLights[0].CreateShadow"]);
+            Assert.Equal(new Vector3(0, 4, 0), vars["spotLights[0].BaseLight.Position"]);
+            var direction = (Vector3)vars["spotLights[0].Direction"];
+            Assert.Equal(-1, direction.X, 4);
+            Assert.Equal(0, direction.Y, 4);
             Assert.Single(manager.SpotLights);
             Assert.Single(manager.PointLights);
         }
@@ -173,6 +199,18 @@ void main()
             passes.AddPass(new RecordingPass(order, "second"));
             passes.OnDraw(new DrawArgs(new CommonShaderVars(), Color4.Black, new Size2(1, 1)));
             Assert.Equal(new[] { "first S", "second S" }, order);
+
+            // Only the lights of the scene last assigned are sent, however often it is assigned.
+            var lit = new Scene("Lit");
+            lit.AddChild(new DirectionalLight());
+            lit.AddChild(new PointLight());
+            passes.Scene = lit;
+            passes.Scene = lit;
+            var lightVars = new CommonShaderVars();
+            passes.OnDraw(new DrawArgs(lightVars, Color4.Black, new Size2(1, 1)));
+            var sent = new RecordingVars();
+            lightVars.CloneTo(sent);
+            Assert.Equal(1, sent["numPointLights"]);
 
             var result = Gl.Run(() =>
             {

@@ -31,6 +31,7 @@ namespace Archimedes.Audio
 
         public void Load(string filename)
         {
+            var previousSource = _soundSource;
             _soundSource = CodecFactory.Instance.GetCodec(filename);
 
             const FftSize fftSize = FftSize.Fft2048;
@@ -48,6 +49,9 @@ namespace Archimedes.Audio
             // The notification source sits between the decoder and the output; initializing with
             // the raw source would bypass the BlockRead hook and leave the FFT empty.
             _soundOut.Initialize(_notificationSource.ToWaveSource(_soundSource.WaveFormat.BitsPerSample));
+            // A file loaded before is closed once the output has let go of it.
+            if (previousSource != null)
+                previousSource.Dispose();
         }
 
         /// <summary>

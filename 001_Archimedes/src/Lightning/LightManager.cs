@@ -63,10 +63,11 @@ namespace Archimedes.Lightning
                 var light = _spotLights[i];
                 var detailsOf = string.Format("spotLights[{0}]", i);
 
-                var position = light.Transform.Position;
-                // A spot light points along its local +Y axis, rotated by its own transform
-                // rotation only, not its parents'.
-                var direction = Vector3.Transform(Vector3.UnitY, light.Transform.Rotation);
+                // Position and rotation are taken from the full world matrix, as for point lights,
+                // so a spot light moves and turns with its parent entities. It points along its
+                // local +Y axis.
+                var position = light.GetAbsoluteTransform().ExtractTranslation();
+                var direction = Vector3.Transform(Vector3.UnitY, light.GetAbsoluteTransform().ExtractRotation());
                 direction.Normalize();
 
                 // The field paths here nest one level deeper than for point lights, and must match
@@ -83,9 +84,8 @@ namespace Archimedes.Lightning
                 shaderProgram.SetShaderVar3(detailsOf + ".Direction", ref direction);
                 shaderProgram.SetShaderVar1(detailsOf + ".Cutoff", light.Cutoff);
 
-                // Sends 0 when CreateShadow is true and 1 when false; the shader side must read it
-                // with that sense.
-                shaderProgram.SetShaderVar1(detailsOf + ".CreateShadow", light.CreateShadow ? 0 : 1);
+                // Sends 1 when CreateShadow is true and 0 when false.
+                shaderProgram.SetShaderVar1(detailsOf + ".CreateShadow", light.CreateShadow ? 1 : 0);
             }
         }
 

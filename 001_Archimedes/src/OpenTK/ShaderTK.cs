@@ -37,7 +37,8 @@ namespace Archimedes.OpenTK
         public void Load(ShaderType type, string shaderSrc)
         {
             _shaderType = type;
-            // Each load creates a new shader object without deleting any earlier one.
+            // Each load creates a new shader object and deletes the earlier one.
+            if (_shaderName >= 0) GL.DeleteShader(_shaderName);
             _shaderName = GL.CreateShader(type.Convert());
             GL.ShaderSource(_shaderName, shaderSrc);
         }

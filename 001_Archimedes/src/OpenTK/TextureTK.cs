@@ -123,12 +123,15 @@ namespace Archimedes.OpenTK
             GL.BindTexture(texTarget, Name);
 
             // Always reallocates level 0 and re-uploads the original Data pointer; a null Data
-            // leaves the new storage undefined. Multisample storage takes no data, as in Create.
+            // leaves the new storage undefined. Mipmaps are rebuilt from it, so every level
+            // follows the new size. Multisample storage takes no data, as in Create.
             if (_texArguments.Samples == 1)
             {
                 GL.TexImage2D(texTarget, 0, _texArguments.InternalFormat.ConvertToInternal(),
                     newSize.Width, newSize.Height, 0, _texArguments.Format.Convert(),
                     _texArguments.DataType.Convert(), _texArguments.Data);
+                if (_texArguments.GenerateMipmaps)
+                    GL.GenerateMipmap(GenerateMipmapTarget.Texture2D);
             }
             else
             {

@@ -147,10 +147,11 @@ namespace Archimedes.OpenTK
 
         public void Dispose()
         {
-            // Names stay unchanged after deletion, so disposing twice deletes again.
+            // Names become -1 after deletion, so disposing twice deletes nothing again.
             if (_vaoName >= 0) GL.DeleteVertexArray(_vaoName);
             if (_vboName >= 0) GL.DeleteBuffer(_vboName);
 			if (_iboName >= 0) GL.DeleteBuffer(_iboName);
+            _vaoName = _vboName = _iboName = -1;
         }
     }
 }

@@ -15,17 +15,17 @@ namespace Archimedes.Rendering
         public Scene Scene
         {
             get { return _scene; }
-            // Lights of each assigned scene are added to the same light manager; lights from a
-            // previous scene are not removed.
+            // Each assigned scene gets a new light manager holding only its own lights.
             set
             {
                 _scene = value;
+                _lightManager = new LightManager();
                 AddLights();
             }
         }
         private readonly List<IPass> _passes = new List<IPass>();
 
-        private readonly LightManager _lightManager = new LightManager();
+        private LightManager _lightManager;
 
         public Renderer()
         {

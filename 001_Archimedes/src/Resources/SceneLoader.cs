@@ -75,6 +75,10 @@ namespace Archimedes.Resources
             LoadAnimators(sceneModel, scene);
             LoadCameras(sceneModel, scene);
             ParseTree(scene, meshes, materials, scene, sceneModel.RootNode);
+            // The root node's own meshes go on the scene, since ParseTree attaches only those of
+            // the children.
+            foreach (var meshIdx in sceneModel.RootNode.MeshIndices.Where(i => meshes[i] != null))
+                scene.AddComponent(new MeshRenderer(meshes[meshIdx].Name + "Renderer", meshes[meshIdx], materials[meshes[meshIdx].MaterialIdx]));
             // The root node's own transform goes on the scene. ParseTree only reads the children,
             // so without this line the root transform would be lost.
             scene.Transform.Matrix = sceneModel.RootNode.Transform.ConvertToTKMatrix(); //Store transforms in scene
@@ -103,7 +107,7 @@ namespace Archimedes.Resources
                     ColorAmbient = material.ColorAmbient.ConvertToTk(),
                     ColorDiffuse = material.ColorDiffuse.ConvertToTk(),
                     ColorSpecular = material.ColorSpecular.ConvertToTk(),
-                    SpecularPower = material.ShininessStrength
+                    SpecularPower = material.Shininess
                 };
 
                 // The material index is kept so a mesh's MaterialIndex can be used directly as a
@@ -160,7 +164,7 @@ namespace Archimedes.Resources
                     // entity.
                     ParseTree(scene, meshes, materials, entity, childNode);
                 }
-                else if (scene.Camera != null && scene.Camera.Name.Contains(childNode.Name)) //node is a camera node
+                else if (scene.Camera != null && childNode.Name.Contains(scene.Camera.Name)) //node is a camera node
                 {
                     // PostRotation helper nodes are passed through without a node of their own,
                     // and their children attach to the current entity.
@@ -191,9 +195,10 @@ namespace Archimedes.Resources
                         foreach (var meshIdx in childNode.MeshIndices)
                         {
                             Mesh.Mesh mesh = meshes[meshIdx];
-                            // This assumes a mesh's index lines up with its Assimp index.
-                            // LoadMeshes skips non-triangle meshes, so a skip would shift the
-                            // indices that follow.
+                            // A mesh's index lines up with its Assimp index; the non-triangle
+                            // meshes that LoadMeshes skips hold their places as null.
+                            if (mesh == null)
+                                continue;
                             child.AddComponent(new MeshRenderer(mesh.Name + "Renderer", mesh, materials[mesh.MaterialIdx]));
                         }
                     }
@@ -273,7 +278,10 @@ namespace Archimedes.Resources
             foreach (var extMesh in extScene.Meshes)
             {
                 if (extMesh.PrimitiveType != PrimitiveType.Triangle)
+                {
+                    yield return null;
                     continue;
+                }
 
                 var mesh = new Mesh.Mesh(extMesh.Name, extMesh.MaterialIndex);
                 mesh.SetIndices(extMesh.GetIndices());

@@ -11,8 +11,8 @@ namespace Archimedes.Resources
     {
         public static ITexture Load(Stream stream, ClampMode clampMode = ClampMode.ClampToEdge)
         {
-            var bitmap = new Bitmap(stream);
-            return CreateTextureFromBitmap(bitmap, clampMode);
+            using (var bitmap = new Bitmap(stream))
+                return CreateTextureFromBitmap(bitmap, clampMode);
         }
 
         public static Bitmap LoadBitmap(FilePath filePath)
@@ -32,8 +32,9 @@ namespace Archimedes.Resources
                 return resource;
 
             // The path-based Load caches by path, but the stream-based Load is never cached.
-            var bitmap = new Bitmap(filePath.FullName);
-            var texture = CreateTextureFromBitmap(bitmap, clampMode);
+            ITexture texture;
+            using (var bitmap = new Bitmap(filePath.FullName))
+                texture = CreateTextureFromBitmap(bitmap, clampMode);
             GraphicEngine.ResourceManager.AddTexture(filePath, texture);
             return texture;
         }

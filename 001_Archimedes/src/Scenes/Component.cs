@@ -1,27 +1,27 @@
 namespace Archimedes.Scenes
 {
     /// <summary>
-    /// All the hooks are empty and not virtual, so a derived class can only hide them with new.
-    /// Calls made through the base type will still run these empty versions.
+    /// All the hooks are empty and virtual, so a derived class overrides those it needs and
+    /// the entity's calls through IComponent reach them.
     /// </summary>
     public abstract class Component : IComponent
     {
-        public void OnEnter()
+        public virtual void OnEnter()
         {
 
         }
 
-        public void OnLeave()
+        public virtual void OnLeave()
         {
 
         }
 
-        public void OnUpdate(double dt)
+        public virtual void OnUpdate(double dt)
         {
 
         }
 
-        public void OnDraw(DrawArgs drawArgs)
+        public virtual void OnDraw(DrawArgs drawArgs)
         {
             
         }

@@ -40,8 +40,8 @@ namespace Archimedes.Scenes
         public void RemoveComponent(IComponent component)
         {
             _components.Remove(component.GetType());
-            component.Owner = null;
             component.OnLeave();
+            component.Owner = null;
         }
 
         public T GetComponent<T>() where T : class
