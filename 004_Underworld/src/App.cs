@@ -18,7 +18,7 @@ namespace Underworld
 {
     /// <summary>
     /// Owns the audio player and sync track and drives one frame per Render call: update the sync
-    /// time, draw the current part, swap, then keep the music playing.
+    /// time, draw the current part, swap, then keep the music playing while the sync track runs.
     /// </summary>
     class App
     {
@@ -101,8 +101,8 @@ namespace Underworld
             
             window.SwapBuffers();
 
-            // Make sure music is playing
-            if (!_audioPlayer.IsPlaying)
+            // Make sure music is playing, unless the sync track is paused
+            if (!_audioPlayer.IsPlaying && !RocketManager.IsPaused)
             {
                 _audioPlayer.Play();
             }

@@ -108,7 +108,7 @@ void main()
 
     vec3 viewDir = normalize(outVertPos.xyz - cameraPos);
     vec3 refDir = normalize(reflect(viewDir, -normal));
-    float specFactor = dot(refDir, lightDir);
+    float specFactor = dot(refDir, -normalize(lightDir));
     float spec = pow(max(0, specFactor), 3);
 
     fragColor = vec4(vec3(0.1, 0.2, 0.5) + diffFactor*(texture(reflTex, uv + refOffset).xyz) + spec*vec3(1,1,0.8), 1);
@@ -133,7 +133,7 @@ void main()
 
         /// <summary>
         /// f reaches 1 at depth 0.9 and 0 at depth 1, so only the last tenth of the depth range
-        /// fades into fog. Depths below 0.9 give f &gt; 1 and are not clamped.
+        /// fades into fog. Depths below 0.9 are clamped to f = 1 and show no fog.
         /// </summary>
         private const string UnderwaterFragShader =
 @"#version 330
@@ -148,7 +148,7 @@ out vec4 fragColor;
 void main()
 {
     float depth = texture(depthTexture, outTexCoord).x;
-    float f = (1 - depth) / (1 - 0.9);
+    float f = clamp((1 - depth) / (1 - 0.9), 0, 1);
     fragColor = vec4((1 - f)*underwaterFogColor + f*texture(colorTexture, outTexCoord).xyz, 1);
 }
 ";

@@ -60,6 +60,7 @@ namespace Underworld.Tests.Demo
                 Assert.True(water.Where((v, i) => i % 4 == 2).Count(v => v > 200) > Gl.Width * Gl.Height / 2, "the sky and water of WaterStartupPart");
 
                 RocketManager.Device.Pause(true);
+                Gl.Run(() => app.Render(Gl.Window, new RenderEventArgs { FrameTime = 0.02 }));
                 Assert.False(audio.IsPlaying);
                 RocketManager.Device.Pause(false);
                 Assert.True(audio.IsPlaying);

@@ -129,6 +129,8 @@ namespace Underworld.Tests.Demo
             // Above water the surface (bottom rows) differs from the sky (top rows); below it the
             // surface (top rows) is not fog.
             Assert.NotEqual(row(pixels[0], 1), row(pixels[0], Gl.Height - 2));
+            // The sun's highlight whitens the near water.
+            Assert.Equal(new byte[] { 255, 255, 255 }, row(pixels[0], 1).Take(3).ToArray());
             Assert.Equal(1, reddish(row(pixels[1], 1)));
             Assert.Equal(0, reddish(row(pixels[1], Gl.Height - 2)));
         }

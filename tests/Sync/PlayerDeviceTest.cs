@@ -40,6 +40,8 @@ namespace Underworld.Tests.Sync
                 Assert.Equal(1.25, track.GetValue(14), 5);
                 Assert.Equal(2, track.GetValue(100), 5);
                 Assert.Equal(0, device.GetTrack("missing").GetValue(3), 5);
+                // Disposed here and again by the using block.
+                device.Dispose();
             }
         }
 

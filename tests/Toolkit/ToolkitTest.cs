@@ -64,7 +64,8 @@ namespace Underworld.Tests.Toolkit
 
                 var small = BloomPass.Blur(point, 2).ColorTexture.Size;
                 var halved = BloomPass.Blur(FloatTexture((x, y) => Vector4.Zero), 6).ColorTexture.Size;
-                return new object[] { blurred, screen, small, halved };
+                var single = BloomPass.Blur(FloatTexture((x, y) => Vector4.Zero), 1000).ColorTexture.Size;
+                return new object[] { blurred, screen, small, halved, single };
             });
 
             var texture = (float[])result[0];
@@ -79,6 +80,8 @@ namespace Underworld.Tests.Toolkit
             // 3 sigma over 8 taps halves the image: sigma 6 on 32 gives 16 with sigma 3, then 8 with sigma 1.5.
             Assert.Equal(new Size2(Size, Size), result[2]);
             Assert.Equal(new Size2(8, 8), result[3]);
+            // A sigma wider than halving can follow stops at one pixel.
+            Assert.Equal(new Size2(1, 1), result[4]);
         }
 
         [Fact]

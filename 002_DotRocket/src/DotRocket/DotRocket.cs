@@ -77,11 +77,15 @@ namespace DotRocket {
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
         protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)]bool A_0) {
+            // The pointer is cleared once destroyed, so a second call does nothing.
+            if (device == null)
+                return;
             if (A_0)
                 SyncCWrapper.sync_destroy_device(device);
             else {
                 free();
             }
+            device = null;
         }
 
         public void Dispose() {

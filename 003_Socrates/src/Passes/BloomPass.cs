@@ -240,9 +240,10 @@ void main()
             // A kernel of 8 taps each side covers only about 3 sigma up to 8 texels, so while 3
             // sigma is wider the image is halved, shrinking sigma to match. Example: sigma 8 on
             // 512 wide gives 256 wide and sigma 4, where 12 > 8 still holds, then 128 wide and
-            // sigma 2.
+            // sigma 2. Halving stops once both sides are 1 pixel, where it would shrink nothing.
             while (3.0f*currentSigma.X > _samples &&
-                   3.0f*currentSigma.Y > _samples)
+                   3.0f*currentSigma.Y > _samples &&
+                   (currentTexture.Size.Width > 1 || currentTexture.Size.Height > 1))
             {
                 // Clamped at 1 so a 1-pixel side never drops to 0.
                 var currentSize = new Size2(Math.Max(currentTexture.Size.Width/2, 1),
