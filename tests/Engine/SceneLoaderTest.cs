@@ -26,8 +26,10 @@ namespace Underworld.Tests.Engine
             Assert.Equal(1f, renderer.Material.MaterialInfo.ColorDiffuse.R);
             Assert.Equal(0f, renderer.Material.MaterialInfo.ColorDiffuse.G);
             Assert.Equal(10f, renderer.Material.MaterialInfo.SpecularPower);
-            // A node whose name is part of the camera's is no camera node.
-            Assert.NotNull(scene.FindEntityByName("E").GetComponent<MeshRenderer>());
+            // The second mesh of the node is drawn by an entity below it.
+            Assert.Single(triangle.FindEntityThatContainsName(""), e => e.GetComponent<MeshRenderer>() != null);
+            // A node whose name is part of a light's and of the camera's is neither.
+            Assert.NotNull(scene.FindEntityByName("e").GetComponent<MeshRenderer>());
             // The ambient slot's checker.png is found beside the model.
             Assert.NotNull(renderer.Material.Textures.Single().Texture);
 

@@ -78,7 +78,7 @@ namespace Archimedes.Resources
             // The root node's own meshes go on the scene, since ParseTree attaches only those of
             // the children.
             foreach (var meshIdx in sceneModel.RootNode.MeshIndices.Where(i => meshes[i] != null))
-                scene.AddComponent(new MeshRenderer(meshes[meshIdx].Name + "Renderer", meshes[meshIdx], materials[meshes[meshIdx].MaterialIdx]));
+                AddMeshRenderer(scene, meshes[meshIdx], materials);
             // The root node's own transform goes on the scene. ParseTree only reads the children,
             // so without this line the root transform would be lost.
             scene.Transform.Matrix = sceneModel.RootNode.Transform.ConvertToTKMatrix(); //Store transforms in scene
@@ -199,7 +199,7 @@ namespace Archimedes.Resources
                             // meshes that LoadMeshes skips hold their places as null.
                             if (mesh == null)
                                 continue;
-                            child.AddComponent(new MeshRenderer(mesh.Name + "Renderer", mesh, materials[mesh.MaterialIdx]));
+                            AddMeshRenderer(child, mesh, materials);
                         }
                     }
 
@@ -210,6 +210,17 @@ namespace Archimedes.Resources
 
                 }
             }
+        }
+
+        /// <summary>
+        /// An entity holds one MeshRenderer, so each further mesh of a node gets an entity of its
+        /// own below it.
+        /// </summary>
+        private static void AddMeshRenderer(Entity entity, Mesh.Mesh mesh, Material[] materials)
+        {
+            if (entity.GetComponent<MeshRenderer>() != null)
+                entity.AddChild(entity = new Entity(mesh.Name));
+            entity.AddComponent(new MeshRenderer(mesh.Name + "Renderer", mesh, materials[mesh.MaterialIdx]));
         }
 
         private static void LoadLights(Assimp.Scene extScene, Scene scene)

@@ -49,12 +49,12 @@ namespace Archimedes.Scenes
         }
 
         /// <summary>
-        /// Matches the first light whose name contains the given text, not an exact name, so
-        /// results depend on dictionary order when several match.
+        /// Matches the first light whose name the given text contains, such as a node named after
+        /// the light with a suffix, so results depend on dictionary order when several match.
         /// </summary>
         public bool TryGetLight(string name, out BaseLight light)
         {
-            KeyValuePair<string, BaseLight> keyValPair = _lights.FirstOrDefault(l => l.Key.Contains(name));
+            KeyValuePair<string, BaseLight> keyValPair = _lights.FirstOrDefault(l => name.Contains(l.Key));
 
             light = keyValPair.Value;
             return keyValPair.Value != null;
