@@ -66,8 +66,9 @@ namespace Archimedes.Lightning
                 // Position and rotation are taken from the full world matrix, as for point lights,
                 // so a spot light moves and turns with its parent entities. It points along its
                 // local +Y axis.
-                var position = light.GetAbsoluteTransform().ExtractTranslation();
-                var direction = Vector3.Transform(Vector3.UnitY, light.GetAbsoluteTransform().ExtractRotation());
+                var world = light.GetAbsoluteTransform();
+                var position = world.ExtractTranslation();
+                var direction = Vector3.Transform(Vector3.UnitY, world.ExtractRotation());
                 direction.Normalize();
 
                 // The field paths here nest one level deeper than for point lights, and must match

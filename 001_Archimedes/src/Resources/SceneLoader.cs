@@ -77,7 +77,7 @@ namespace Archimedes.Resources
             ParseTree(scene, meshes, materials, scene, sceneModel.RootNode);
             // The root node's own meshes go on the scene, since ParseTree attaches only those of
             // the children.
-            foreach (var meshIdx in sceneModel.RootNode.MeshIndices.Where(i => meshes[i] != null))
+            foreach (var meshIdx in sceneModel.RootNode.MeshIndices)
                 AddMeshRenderer(scene, meshes[meshIdx], materials);
             // The root node's own transform goes on the scene. ParseTree only reads the children,
             // so without this line the root transform would be lost.
@@ -195,10 +195,6 @@ namespace Archimedes.Resources
                         foreach (var meshIdx in childNode.MeshIndices)
                         {
                             Mesh.Mesh mesh = meshes[meshIdx];
-                            // A mesh's index lines up with its Assimp index; the non-triangle
-                            // meshes that LoadMeshes skips hold their places as null.
-                            if (mesh == null)
-                                continue;
                             AddMeshRenderer(child, mesh, materials);
                         }
                     }
@@ -214,10 +210,13 @@ namespace Archimedes.Resources
 
         /// <summary>
         /// An entity holds one MeshRenderer, so each further mesh of a node gets an entity of its
-        /// own below it.
+        /// own below it. A mesh's index lines up with its Assimp index; the non-triangle meshes
+        /// that LoadMeshes skips hold their places as null and get nothing.
         /// </summary>
         private static void AddMeshRenderer(Entity entity, Mesh.Mesh mesh, Material[] materials)
         {
+            if (mesh == null)
+                return;
             if (entity.GetComponent<MeshRenderer>() != null)
                 entity.AddChild(entity = new Entity(mesh.Name));
             entity.AddComponent(new MeshRenderer(mesh.Name + "Renderer", mesh, materials[mesh.MaterialIdx]));
