@@ -130,12 +130,12 @@ namespace Archimedes.OpenTK
         }
 
         /// <summary>
-        /// GL texture unit enums are consecutive from GL_TEXTURE0, so unit 3 becomes 33984 + 3 =
-        /// 33987.
+        /// GL texture unit enums are consecutive from GL_TEXTURE0, so unit 3 becomes Texture0 + 3,
+        /// which is Texture3.
         /// </summary>
         public static global::OpenTK.Graphics.OpenGL.TextureUnit Convert(this Textures.TextureUnit textureUnit)
         {
-            return (global::OpenTK.Graphics.OpenGL.TextureUnit)((int)textureUnit + 33984);
+            return global::OpenTK.Graphics.OpenGL.TextureUnit.Texture0 + (int)textureUnit;
         }
 
         /// <summary>

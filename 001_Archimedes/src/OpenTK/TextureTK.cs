@@ -58,17 +58,17 @@ namespace Archimedes.OpenTK
             }
 
             // Unknown clamp modes fall back to clamp-to-edge.
-            int clampMode = 0x812F/*GL_CLAMP_TO_EDGE*/;
+            int clampMode = (int)TextureWrapMode.ClampToEdge;
             switch (texArguments.ClampMode)
             {
                 case ClampMode.ClampToEdge:
-                    clampMode = 0x812F;
+                    clampMode = (int)TextureWrapMode.ClampToEdge;
                     break;
                 case ClampMode.Repeat:
-                    clampMode = 0x2901;
+                    clampMode = (int)TextureWrapMode.Repeat;
                     break;
                 case ClampMode.MirrorRepeat:
-                    clampMode = 0x8370;
+                    clampMode = (int)TextureWrapMode.MirroredRepeat;
                     break;
 
             }
@@ -95,15 +95,15 @@ namespace Archimedes.OpenTK
             global::OpenTK.Graphics.OpenGL.TextureTarget convert = target.Convert(1);
             if (generateMipmaps)
             {
-                GL.TexParameter(convert, TextureParameterName.TextureMinFilter, 0x2703 /*GL_MINFILTER_LINEAR_MIPMAP_LINEAR*/);
-                GL.TexParameter(convert, TextureParameterName.TextureMagFilter, 0x2601 /*GL_MAGFILTER_LINEAR*/);
+                GL.TexParameter(convert, TextureParameterName.TextureMinFilter, (int)TextureMinFilter.LinearMipmapLinear);
+                GL.TexParameter(convert, TextureParameterName.TextureMagFilter, (int)TextureMagFilter.Linear);
                 // Mipmaps are built from level 0 just uploaded, so this must run after TexImage2D.
                 GL.GenerateMipmap(GenerateMipmapTarget.Texture2D);
             }
             else
             {
-                GL.TexParameter(convert, TextureParameterName.TextureMinFilter, 0x2601 /*GL_MINFILTER_LINEAR*/);
-                GL.TexParameter(convert, TextureParameterName.TextureMagFilter, 0x2601 /*GL_MAGFILTER_LINEAR*/);
+                GL.TexParameter(convert, TextureParameterName.TextureMinFilter, (int)TextureMinFilter.Linear);
+                GL.TexParameter(convert, TextureParameterName.TextureMagFilter, (int)TextureMagFilter.Linear);
             }
         }
 

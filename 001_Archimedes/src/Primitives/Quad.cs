@@ -40,10 +40,10 @@ namespace Archimedes.Primitives
                 return;
 
             _vertexBatch = VertexBatch.Create();
-            _vertexBatch.AddAttribute<float>(0, 3, IntristicType.Float, QuadVertices);
+            _vertexBatch.AddAttribute<float>((int)AttributeLocation.VertexPosition, 3, IntristicType.Float, QuadVertices);
             // Texture coordinates go to attribute location 4 and carry three components with the
             // third always 0.
-            _vertexBatch.AddAttribute<float>(4, 3, IntristicType.Float, QuadTexCoords);
+            _vertexBatch.AddAttribute<float>((int)AttributeLocation.TexCoord0, 3, IntristicType.Float, QuadTexCoords);
             _vertexBatch.Upload();
         }
 
