@@ -7,19 +7,19 @@ using System.Runtime.InteropServices;
 internal static class SyncCWrapper {
     [DllImport("sync", CallingConvention = CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void sync_destroy_device(sync_device* p0);
+    internal static extern unsafe void sync_destroy_device(sync_device* device);
 
     [DllImport("sync", CallingConvention = CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe sync_track* sync_get_track(sync_device* p0, sbyte* p1);
+    internal static extern unsafe sync_track* sync_get_track(sync_device* device, sbyte* name);
 
     [DllImport("sync", CallingConvention = CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe sync_device* sync_create_device(sbyte* p0);
+    internal static extern unsafe sync_device* sync_create_device(sbyte* basePath);
 
     [DllImport("sync", CallingConvention = CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe double sync_get_val(sync_track* p0, double p1);
+    internal static extern unsafe double sync_get_val(sync_track* track, double row);
 }
 
 /// <summary>

@@ -61,9 +61,9 @@ namespace DotRocket {
         /// Opens the track files named "<paramref name="basePath"/>_&lt;track&gt;.track".
         /// </summary>
         public unsafe PlayerDevice(string basePath) {
-            sbyte* tmp = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(basePath);
+            sbyte* tmp = (sbyte*)Marshal.StringToHGlobalAnsi(basePath);
             device = SyncCWrapper.sync_create_device(tmp);
-            Marshal.FreeHGlobal((System.IntPtr)(void*)tmp);
+            Marshal.FreeHGlobal((IntPtr)tmp);
             tracks = new Dictionary<string, Track>();
         }
 
@@ -76,11 +76,11 @@ namespace DotRocket {
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)]bool A_0) {
+        protected virtual unsafe void Dispose(bool disposing) {
             // The pointer is cleared once destroyed, so a second call does nothing.
             if (device == null)
                 return;
-            if (A_0)
+            if (disposing)
                 SyncCWrapper.sync_destroy_device(device);
             else {
                 free();
@@ -98,10 +98,10 @@ namespace DotRocket {
             // Tracks are cached by name, so each name is looked up natively only once and later
             // calls return the same Track object.
             if (!tracks.TryGetValue(name, out track)) {
-                sbyte* tmp = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(name);
+                sbyte* tmp = (sbyte*)Marshal.StringToHGlobalAnsi(name);
                 track = new PlayerTrack(SyncCWrapper.sync_get_track(device, tmp));
                 // The ANSI copy of the name is freed as soon as the native lookup returns.
-                Marshal.FreeHGlobal((System.IntPtr)(void*)tmp);
+                Marshal.FreeHGlobal((IntPtr)tmp);
                 tracks.Add(name, track);
             }
             return track;
