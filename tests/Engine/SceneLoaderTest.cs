@@ -42,8 +42,8 @@ namespace Underworld.Tests.Engine
 
             Assert.Equal("Eye", scene.Camera.Name);
             Assert.Equal(MathHelper.DegreesToRadians(25f), scene.Camera.Fov);
-            Assert.NotNull(scene.CameraTransformNode);
-            Assert.Equal(new Vector3(0, 0, 5), scene.CameraTransformNode.Transform.Transform.Position);
+            Assert.NotNull(scene.CameraTransformLink);
+            Assert.Equal(new Vector3(0, 0, 5), scene.CameraTransformLink.Transform.Transform.Position);
 
             var animator = scene.NodeAnimators.SelectMany(a => a).Single();
             Assert.Equal("Triangle", animator.Name);

@@ -95,7 +95,7 @@ namespace Underworld.Tests.Engine
             var node = new CameraTransformNode("EyeNode", camera);
             node.Transform.Position = new Vector3(0, 0, 5);
             scene.AddChild(node);
-            scene.CameraTransformNode = new CameraTransformLink(camera, node);
+            scene.CameraTransformLink = new CameraTransformLink(camera, node);
 
             var vars = new CommonShaderVars();
             scene.OnDraw(new DrawArgs(vars, Color4.Black, new Size2(200, 100)));

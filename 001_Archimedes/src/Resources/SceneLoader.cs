@@ -180,8 +180,8 @@ namespace Archimedes.Resources
 
                         // Only the first camera node met is linked to the camera. Later matching
                         // nodes still become transform nodes.
-                        if (scene.CameraTransformNode == null)
-                            scene.CameraTransformNode = new CameraTransformLink(scene.Camera, transformNode);
+                        if (scene.CameraTransformLink == null)
+                            scene.CameraTransformLink = new CameraTransformLink(scene.Camera, transformNode);
 
                         ParseTree(scene, meshes, materials, transformNode, childNode);
                     }

@@ -25,7 +25,7 @@ namespace Archimedes.Scenes
         private float _currentScreenRatio;
         #endregion
 
-        public CameraTransformLink CameraTransformNode { get; set; }
+        public CameraTransformLink CameraTransformLink { get; set; }
 
 
         public Scene(string name)
@@ -100,14 +100,14 @@ namespace Archimedes.Scenes
 
         public override void OnDraw(DrawArgs drawArgs)
         {
-            if (CameraTransformNode != null)
+            if (CameraTransformLink != null)
             {
                 // Projection is refreshed before the view-projection matrix is read below.
                 UpdatePerspectiveIfRatioChanged(drawArgs.ClientSize);
 
                 // Camera transform is overwritten every frame from the linked node, so direct
                 // edits to it do not persist.
-                Camera.Transform.Matrix = CameraTransformNode.Transform.GetTransform();
+                Camera.Transform.Matrix = CameraTransformLink.Transform.GetTransform();
 
                 var camPos = Camera.Transform.Position;
                 drawArgs.CommonShaderVars.SetShaderVar3("cameraPos", ref camPos);

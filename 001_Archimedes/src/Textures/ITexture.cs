@@ -1,6 +1,5 @@
 using System;
 using Archimedes.Math;
-using TextureUnit = OpenTK.Graphics.OpenGL4.TextureUnit;
 
 namespace Archimedes.Textures
 {
