@@ -36,25 +36,25 @@ namespace Underworld
         public void RecursiveAddEntities(Entity lastOne, MeshRenderer[] meshes, int curNum)
         {
             // Link 0 gets no base entity, so the chain starts at the repeater's own transform.
-            var a = new ArrayEntity(Name + "_" + curNum, curNum == 0 ? null : _baseEntity);
-            a.AddComponent(meshes[curNum]);
-            lastOne.AddChild(a);
+            var link = new ArrayEntity(Name + "_" + curNum, curNum == 0 ? null : _baseEntity);
+            link.AddComponent(meshes[curNum]);
+            lastOne.AddChild(link);
             curNum++;
             // Recursion depth equals the link count, so very long chains deepen the call stack.
             if (curNum < _numEntities)
             {
-                RecursiveAddEntities(a, meshes, curNum);
+                RecursiveAddEntities(link, meshes, curNum);
             }
         }
 
         public void RecursiveAddEntitiesArray(Entity lastOne, ArrayRepeater repeater, int curNum)
         {
-            var a = new ArrayRepeaterEntity(Name + "_" + curNum, curNum == 0 ? null : _baseEntity, repeater);
-            lastOne.AddChild(a);
+            var link = new ArrayRepeaterEntity(Name + "_" + curNum, curNum == 0 ? null : _baseEntity, repeater);
+            lastOne.AddChild(link);
             curNum++;
             if (curNum < _numEntities)
             {
-                RecursiveAddEntitiesArray(a, repeater, curNum);
+                RecursiveAddEntitiesArray(link, repeater, curNum);
             }
         }
     }

@@ -109,7 +109,7 @@ namespace Underworld
             if (ScreenList.SelectedItem == null)
                 return;
 
-            var d = new DEVMODE();
+            var devMode = new DEVMODE();
             var mode = 0;
 
             var list = new List<ScreenResolutionData>();
@@ -119,11 +119,11 @@ namespace Underworld
 
             // Mode numbers from 0 upward are tried until EnumDisplaySettings returns false, so the
             // list holds every mode the device reports.
-            for (var device = (string)item.Content; EnumDisplaySettings(device, mode, ref d); mode++)
+            for (var device = (string)item.Content; EnumDisplaySettings(device, mode, ref devMode); mode++)
             {
                 // 1920x1080 at 60 Hz is preselected when present, otherwise mode 0; if the same
                 // mode is listed more than once, the last one wins.
-                if (d.dmPelsWidth == 1920 && d.dmPelsHeight == 1080 && d.dmDisplayFrequency == 60)
+                if (devMode.dmPelsWidth == 1920 && devMode.dmPelsHeight == 1080 && devMode.dmDisplayFrequency == 60)
                 {
                     foundIndex = mode;
                 }
@@ -132,9 +132,9 @@ namespace Underworld
                 {
                     Key = mode,
                     Display = device,
-                    Width = d.dmPelsWidth,
-                    Height = d.dmPelsHeight,
-                    Frequency = d.dmDisplayFrequency
+                    Width = devMode.dmPelsWidth,
+                    Height = devMode.dmPelsHeight,
+                    Frequency = devMode.dmDisplayFrequency
                 });
             }
 

@@ -63,7 +63,7 @@ void main()
 	}
 }";
 
-        const string RenderVertexShder = @"#version 330
+        const string RenderVertexShader = @"#version 330
 layout(location=0) in vec3 position;
 
 uniform mat4 vMat;
@@ -170,8 +170,8 @@ void main()
                 Marshal.FreeHGlobal(str);
             }
 
-            var vertexShder = ShaderProgram.CreateShader();
-            vertexShder.LoadAndCompile(ShaderType.VertexShader, RenderVertexShder);
+            var vertexShader = ShaderProgram.CreateShader();
+            vertexShader.LoadAndCompile(ShaderType.VertexShader, RenderVertexShader);
 
             var fragShader = ShaderProgram.CreateShader();
             fragShader.LoadAndCompile(ShaderType.FragmentShader, RenderFragmentShader);
@@ -180,7 +180,7 @@ void main()
             geomShader.LoadAndCompile(ShaderType.GeometryShader, RenderGeomShader);
 
             _renderProgram = ShaderProgram.CreateProgram();
-            _renderProgram.Attach(vertexShder);
+            _renderProgram.Attach(vertexShader);
             _renderProgram.Attach(geomShader);
             _renderProgram.Attach(fragShader);
             _renderProgram.Link();
@@ -207,18 +207,18 @@ void main()
             var rnd = new Random(1337);
             var particles = new List<Particle>();
             var points = new List<Vector2>();
-            for (int h = 0; h < bmp.Width; h++)
+            for (int x = 0; x < bmp.Width; x++)
             {
-                for (int e = 0; e < bmp.Height; e++)
+                for (int y = 0; y < bmp.Height; y++)
                 {
-                    var p = bmp.GetPixel(h, e);
+                    var p = bmp.GetPixel(x, y);
                     // Any pixel below white in all three channels becomes a target point; pure
                     // white, or white in any one channel, is skipped.
                     if (p.R < Color.White.R && p.G < Color.White.G && p.B < Color.White.B)
                     {
                         // Centres the picture on the origin and flips y, because bitmap rows grow
                         // downward.
-                        points.Add(new Vector2((h - bmp.Width * 0.5f), (bmp.Height - e - bmp.Height * 0.5f)));
+                        points.Add(new Vector2((x - bmp.Width * 0.5f), (bmp.Height - y - bmp.Height * 0.5f)));
                     }
                 }
             }

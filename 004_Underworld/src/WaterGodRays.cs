@@ -43,9 +43,9 @@ void main()
     vec3 normal = normalize(texture(waterNormal, uv).xzy);    
     vec3 refr = normalize(refract(rayD, normal, 0.8));
 
-    float foo = dot(refr, rayD);    
+    float alignment = dot(refr, rayD);    
 
-    fragColor = vec4(clamp(foo-vec3(0.5), vec3(0), vec3(1))*2,0.5);
+    fragColor = vec4(clamp(alignment-vec3(0.5), vec3(0), vec3(1))*2,0.5);
 }
 ";
 

@@ -106,7 +106,7 @@ namespace Archimedes.Animation
             Entity entity = parent.Children.OfType<Entity>().FirstOrDefault(n => n.Name == Name);
             if (entity != null) return entity;
 
-            // Depper
+            // Deeper
             foreach(INode child in parent.Children)
             {
                 Entity maybe = FindEntity(child);

@@ -55,20 +55,20 @@ namespace Archimedes.Primitives
                     normalData.Add(normal.Z);
                 }
             }
-            List<int> indicies = new List<int>();
+            List<int> indices = new List<int>();
             for (int i = 0; i < _numSlices - 1; i++)
             {
                 for (int j = 0; j < _numCuts - 1; j++)
                 {
                     // Two triangles per cell between ring i and ring i+1; indices are ring *
                     // numCuts + cut.
-                    indicies.AddRange(new[] {i*_numCuts + j + 1, i*_numCuts + j, (i + 1)*_numCuts + j});
-                    indicies.AddRange(new[] {i*_numCuts + j + 1, (i + 1)*_numCuts + j, (i + 1)*_numCuts + j + 1});
+                    indices.AddRange(new[] {i*_numCuts + j + 1, i*_numCuts + j, (i + 1)*_numCuts + j});
+                    indices.AddRange(new[] {i*_numCuts + j + 1, (i + 1)*_numCuts + j, (i + 1)*_numCuts + j + 1});
                 }
             }
             SetVertexData(AttributeLocation.VertexPosition, vertexData.ToArray());
             SetVertexData(AttributeLocation.Normal, normalData.ToArray());
-            SetIndices(indicies.ToArray());
+            SetIndices(indices.ToArray());
             Upload();
         }
 
