@@ -145,14 +145,11 @@ namespace Archimedes.OpenTK
 
         public unsafe void SetShaderVarMatrix3(string name, ref Matrix3 mat)
         {
-            unsafe
+            // Pins the struct so its nine contiguous floats can be passed without copying.
+            fixed (float* pMat = &mat.Row0.X)
             {
-                // Pins the struct so its nine contiguous floats can be passed without copying.
-                fixed (float* pMat = &mat.Row0.X)
-                {
-                    // Passes false for transpose; rows are sent as stored in the struct.
-                    GL.ProgramUniformMatrix3(_programName, GetUniformLocation(name), 1, false, pMat);
-                }
+                // Passes false for transpose; rows are sent as stored in the struct.
+                GL.ProgramUniformMatrix3(_programName, GetUniformLocation(name), 1, false, pMat);
             }
         }
 

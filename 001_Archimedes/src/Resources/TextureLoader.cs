@@ -17,8 +17,7 @@ namespace Archimedes.Resources
 
         public static Bitmap LoadBitmap(FilePath filePath)
         {
-            var bitmap = new Bitmap(filePath.FullName);
-            return bitmap;
+            return new Bitmap(filePath.FullName);
         }
 
         /// <summary>
