@@ -42,89 +42,88 @@ namespace Archimedes.Materials
     }
 
     /// <summary>
-    /// Setters for shader uniforms by name; despite the summaries they write values, they do not
-    /// return them.
+    /// Setters for shader uniforms by name.
     /// </summary>
     public interface IShaderVarsProperties
     {
         /// <summary>
-        /// Returns a float within the shader
+        /// Sets a float within the shader
         /// </summary>
         void SetShaderVar1(string name, float a);
 
         /// <summary>
-        /// Returns a vector2 within the shader
+        /// Sets a vector2 within the shader
         /// </summary>
         void SetShaderVar2(string name, ref Vector2 a);
 
         /// <summary>
-        /// Returns a Vector3 within the shader
+        /// Sets a Vector3 within the shader
         /// </summary>
         void SetShaderVar3(string name, ref Vector3 a);
 
         /// <summary>
-        /// Returns a Vector4 within the shader
+        /// Sets a Vector4 within the shader
         /// </summary>
         void SetShaderVar4(string name, ref Vector4 a);
 
 
         /// <summary>
-        /// Returns a Color4 within the shader
+        /// Sets a Color4 within the shader
         /// </summary>
         void SetShaderVar4(string name, ref Color4 a);
 
         /// <summary>
-        /// Returns an int within the shader
+        /// Sets an int within the shader
         /// </summary>
         void SetShaderVar1(string name, int a);
 
         /// <summary>
-        /// Returns an 2 components Vector within the shader
+        /// Sets a 2 components Vector within the shader
         /// </summary>
         void SetShaderVar2(string name, int a, int b);
 
         /// <summary>
-        /// Returns an Size2 withtin the shader
+        /// Sets a Size2 within the shader
         /// </summary>
         void SetShaderVar2(string name, ref Size2 a);
 
         /// <summary>
-        /// Returns a 3 components Vector withing the shader
+        /// Sets a 3 components Vector within the shader
         /// </summary>
         void SetShaderVar3(string name, int a, int b, int c);
 
         /// <summary>
-        /// Returns a 4 components Vector within the shader
+        /// Sets a 4 components Vector within the shader
         /// </summary>
         void SetShaderVar4(string name, int a, int b, int c, int d);
 
         /// <summary>
-        /// Returns an unsigned int within the shader
+        /// Sets an unsigned int within the shader
         /// </summary>
         void SetShaderVar1(string name, uint a);
 
         /// <summary>
-        /// Returns a 2 components Vector withing the shader
+        /// Sets a 2 components Vector within the shader
         /// </summary>
         void SetShaderVar2(string name, uint a, uint b);
 
         /// <summary>
-        /// Returns a 3 components Vector withing the shader
+        /// Sets a 3 components Vector within the shader
         /// </summary>
         void SetShaderVar3(string name, uint a, uint b, uint c);
 
         /// <summary>
-        /// Returns a 4 components Vector within the shader
+        /// Sets a 4 components Vector within the shader
         /// </summary>
         void SetShaderVar4(string name, uint a, uint b, uint c, uint d);
 
         /// <summary>
-        /// Returns a 3 dimentions matrix withing the shader
+        /// Sets a 3 dimensions matrix within the shader
         /// </summary>
         void SetShaderVarMatrix3(string name, ref Matrix3 mat);
 
         /// <summary>
-        /// Returns a 4 dimentions matrix withing the shader
+        /// Sets a 4 dimensions matrix within the shader
         /// </summary>
         void SetShaderVarMatrix4(string name, ref Matrix4 mat);
     }
